@@ -1,0 +1,63 @@
+/*
+ * Wraps a 2D position as a key whose equality and hash come from its coordinates scaled by
+ * hashScale and by 1000, then rounded to integers. Nearby positions therefore collapse to one key
+ * in dictionaries and sets.
+ */
+using System;
+using UnityEngine;
+
+namespace Galnefen {
+	public struct HashVector {
+		public Vector2 vector;
+		public float hashScale;
+
+		public HashVector (float hashScale = 1) {
+			this.vector = Vector2.zero;
+			this.hashScale = hashScale;
+		}
+
+		public HashVector (Vector2 vector, float hashScale = 1) {
+			this.vector = vector;
+			this.hashScale = hashScale;
+		}
+
+		public override string ToString () {
+			return string.Format("({0}, {1} / {2})", Mathf.RoundToInt(vector.x), Mathf.RoundToInt(vector.y), GetHashCode());
+		}
+		
+		/// <summary>
+		/// Equality compares only hash codes, so two keys with different hashScale values match
+		/// whenever their hashes match.
+		/// </summary>
+		public static bool operator == (HashVector a, HashVector b) {
+			return a.GetHashCode() == b.GetHashCode();
+		}
+		
+		public static bool operator != (HashVector a, HashVector b) {
+			return a.GetHashCode() != b.GetHashCode();
+		}
+
+		public override bool Equals (object obj) {
+			if (obj == null) return false;
+			if (obj is HashVector) {
+				HashVector hashVector = (HashVector) obj;
+				return GetHashCode() == hashVector.GetHashCode();
+			}
+			else if (obj is Vector2) {
+				Vector2 vector = (Vector2) obj;
+				return GetHashCode() == GetHashCode(vector, this.hashScale);
+			}
+			return false;
+		}
+
+		public override int GetHashCode () {
+			return GetHashCode(this.vector, this.hashScale);
+		}
+
+		public static int GetHashCode (Vector2 position, float hashScale = 1) {
+			// Example: with hashScale 1, (0.0004, 0) and (0, 0) both round to (0, 0), so they hash
+			// and compare equal.
+			return new Tuple<int, int>(Mathf.RoundToInt(position.x * 1000 * hashScale) + 1073741823, Mathf.RoundToInt(position.y * 1000 * hashScale) + 1073741823).GetHashCode();
+		}
+	}
+}
