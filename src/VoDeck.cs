@@ -78,6 +78,7 @@ public class VoDeck<T>
     for (int i = 0; i < amnt; i++)
     {
       items.Insert(0, item);
+      deck.Insert(index, item);
     }
   }
 
@@ -113,8 +114,11 @@ public class VoDeck<T>
 
   public void PutBackAtBottom(T item)
   {
-    // If the item is absent, Remove does nothing and it is still appended.
+    // If the item is absent, Remove does nothing and it is still appended. Like Remove, a card
+    // taken from before index steps index back.
+    int at = deck.IndexOf(item);
     deck.Remove(item);
+    if (at != -1 && at < index) index--;
     deck.Add(item);
   }
 

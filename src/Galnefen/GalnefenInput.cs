@@ -949,6 +949,7 @@ namespace Galnefen {
                         InputAction action = playerInput.actions[actionId];
                         if (action == null) {
                             Debug.LogError( "GalnefenInput: No action named '" + actionId + "' from navigation scheme '" + navSchemeName + "' to process." );
+                            return;
                         }
                         this.StartProcessingAction( action );
                     }

@@ -511,7 +511,7 @@ namespace Galnefen.SaveSystem
 				nameCleaned = nameCleaned.Substring(0, 32);
 			}
 
-			nameCleaned.Trim(new[]{'-'});
+			nameCleaned = nameCleaned.Trim(new[]{'-'});
 
 			return nameCleaned.ToLower(); // Lower case for sorting consistency
 		}
