@@ -114,11 +114,14 @@ public class VoDeck<T>
 
   public void PutBackAtBottom(T item)
   {
-    // If the item is absent, Remove does nothing and it is still appended. Like Remove, a card
+    // If the item is absent, nothing is removed and it is still appended. Like Remove, a card
     // taken from before index steps index back.
     int at = deck.IndexOf(item);
-    deck.Remove(item);
-    if (at != -1 && at < index) index--;
+    if (at != -1)
+    {
+      deck.RemoveAt(at);
+      if (at < index) index--;
+    }
     deck.Add(item);
   }
 

@@ -71,8 +71,6 @@ namespace UnityEngine
                 GameObject childCopy = CloneTree(child.gameObject, map);
                 childCopy.transform.parentTransform = copy.transform;
                 copy.transform.children.Add(childCopy.transform);
-                Engine.sceneObjects.Remove(childCopy);
-                Engine.sceneObjects.Add(childCopy);
             }
             return copy;
         }
