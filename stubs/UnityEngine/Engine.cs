@@ -106,6 +106,8 @@ namespace UnityEngine
             context.Clear();
             Time.Reset();
             Application.Reset();
+            SceneManager.Reset();
+            EventSystems.EventSystem.Reset();
             SynchronizationContext.SetSynchronizationContext(context);
         }
 
