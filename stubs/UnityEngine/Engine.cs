@@ -249,7 +249,7 @@ namespace UnityEngine
                     foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
                     foreach (Component c in go.components.ToArray())
                     {
-                        if (c is Behaviour b && b.awoken) InvokeMessage(b, "OnDestroy");
+                        if (c is Behaviour cb && cb.awoken) InvokeMessage(cb, "OnDestroy");
                         c.destroyed = true;
                     }
                     go.destroyed = true;
