@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Unity engine (not the engine itself): the player loop. The host drives it: it
  * registers scenes and assets, chooses the data folder and runs frames. Each frame loads a pending
- * scene, calls Start, Update, resumes coroutines, runs async continuations posted to the main
+ * scene, applies input, calls Start, Update, resumes coroutines, runs async continuations posted to the main
  * thread, calls LateUpdate, and destroys what was destroyed during the frame.
  */
 using System;
@@ -58,6 +58,7 @@ namespace UnityEngine
                 pendingScene = null;
                 LoadSceneNow(index, mode);
             }
+            InputSystem.InputSystem.Update();
             foreach (Behaviour b in LiveBehaviours())
             {
                 if (b.started || !b.isActiveAndEnabled) continue;
@@ -108,6 +109,7 @@ namespace UnityEngine
             Application.Reset();
             SceneManager.Reset();
             EventSystems.EventSystem.Reset();
+            InputSystem.InputSystem.Reset();
             SynchronizationContext.SetSynchronizationContext(context);
         }
 
