@@ -16,6 +16,7 @@ namespace Galnefen
         public float uiScale;
         [Preserve]
         public DisplayMode displayMode;
+        [Tooltip("These only get used if the DisplayMode is windowed.")]
         [Preserve]
         public int resolutionX;
         [Preserve]

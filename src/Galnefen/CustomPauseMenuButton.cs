@@ -30,7 +30,7 @@ namespace Galnefen
         async void OnConfirm() {
             // Ignores presses when the pause menu isn't open or another unpause request is already
             // pending, so a pending request can't be replaced by a second one.
-            if(!PauseMenuController.isActive || pauseMenuController.unpauseRequest.type != UnpauseRequest.Type.None) {
+            if(!PauseMenuController.isActive || pauseMenuController.unpauseRequest.type != UnpauseType.None) {
                 return; 
             }
             try {
