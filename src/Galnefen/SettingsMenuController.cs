@@ -169,7 +169,7 @@ namespace Galnefen {
         }
 
         public async void SaveSettings() {
-            await VoSaveSystem.I.SaveSettings(state, immediate: false);
+            await VoSaveSystem.I.SaveSettings(state);
         }
     }
 }

@@ -464,6 +464,8 @@ namespace UnityEngine.InputSystem
         readonly List<InputAction> actions = new List<InputAction>();
         public InputActionMap(string name) { this.name = name; }
         public string name { get; }
+        /// <summary>True while any of its actions is enabled.</summary>
+        public bool enabled => actions.Any(a => a.enabled);
         public InputAction FindAction(string actionName) => actions.FirstOrDefault(a => string.Equals(a.name, actionName, StringComparison.OrdinalIgnoreCase));
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value, string binding = null)
         {

@@ -9,8 +9,12 @@ namespace TMPro
 {
     public class TMP_FontAsset : Object { }
 
+    public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+
     public class TMP_Text : MaskableGraphic
     {
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+        public bool enableWordWrapping { get; set; } = true;
         public string text { get; set; } = "";
         public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;

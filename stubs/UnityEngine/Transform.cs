@@ -33,7 +33,15 @@ namespace UnityEngine
             set => localRotation = value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 forward
+        {
+            get => rotation * Vector3.forward;
+            set
+            {
+                Vector3 f = value.normalized;
+                rotation = Quaternion.Euler(-(float)System.Math.Asin(f.y) * Mathf.Rad2Deg, (float)System.Math.Atan2(f.x, f.z) * Mathf.Rad2Deg, 0f);
+            }
+        }
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
@@ -116,6 +124,35 @@ namespace UnityEngine
                 }
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
+        }
+
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - sizeDelta * pivot;
+            set
+            {
+                Vector2 offset = value - offsetMin;
+                sizeDelta -= offset;
+                anchoredPosition += offset * (Vector2.one - pivot);
+            }
+        }
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + sizeDelta * (Vector2.one - pivot);
+            set
+            {
+                Vector2 offset = value - offsetMax;
+                sizeDelta += offset;
+                anchoredPosition += offset * pivot;
+            }
+        }
+
+        /// <summary>Bottom-left, top-left, top-right, bottom-right, in world space.</summary>
+        public void GetWorldCorners(Vector3[] corners)
+        {
+            Rect r = rect;
+            Vector2[] local = { new Vector2(r.xMin, r.yMin), new Vector2(r.xMin, r.yMax), new Vector2(r.xMax, r.yMax), new Vector2(r.xMax, r.yMin) };
+            for (int i = 0; i < 4; i++) corners[i] = position + rotation * new Vector3(local[i].x, local[i].y, 0f);
         }
 
         public enum Axis { Horizontal = 0, Vertical = 1 }
