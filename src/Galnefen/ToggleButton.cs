@@ -69,10 +69,10 @@ namespace Galnefen
 			get { return _isUsable; }
 			set
 			{
-				// Layers change here only while active and enabled, because OnEnable sets up the
-				// animator and indices and then applies the stored value itself.
+				// Layers change here only while active and enabled with an animator, because
+				// OnEnable sets up the animator and indices and then applies the stored value itself.
 				_isUsable = value;
-				if (isActiveAndEnabled)
+				if (isActiveAndEnabled && useAnimator)
 					UpdateLayerWeights();
 			}
 		}

@@ -655,11 +655,12 @@ namespace Galnefen {
 				}
 			}
 		
-			// The event fires and the static slot changes only if this group holds focus; on an
+			// The static slot changes, and the event fires when fireEvent is set, only if this group
+			// holds focus; on an
 			// unfocused group, LoseFocus just resets its toggles and index.
 			if (isFocused) {
 				ClearFocusedGroup(navScheme);
-				onLoseFocus?.Invoke();
+				if (fireEvent) onLoseFocus?.Invoke();
 				Log("ToggleButtonGroup: " + this.name + " Lost Focus");
 			}
 		}
@@ -731,8 +732,8 @@ namespace Galnefen {
 		/// <summary>
 		/// Walks from selectedIndex in steps of dir until it reaches a valid toggle, wrapping at
 		/// either end when wrapSelection is set. Example with 4 toggles, index 3, dir 1 and toggle
-		/// 0 disabled: 4 wraps to 0, which is invalid, so 1 is returned. Without wrapping, hitting
-		/// an end returns the current index clamped into range.
+		/// 0 disabled: 4 wraps to 0, which is invalid, so 1 is returned. Without wrapping (or with
+		/// allowWrap false), hitting an end returns the current index clamped into range.
 		/// </summary>
 		private int GetNextToggleIndex(int dir, bool allowWrap = true) {
 			if (dir == 0) {
@@ -746,7 +747,7 @@ namespace Galnefen {
 				loopLimitIter++;
 			
 				if (dir < 0 && sum < 0) {
-					if (wrapSelection) {
+					if (wrapSelection && allowWrap) {
 						sum = sortedToggles.Count - 1;
 					}
 					else {
@@ -754,7 +755,7 @@ namespace Galnefen {
 					}
 				}
 				else if (dir > 0 && sum >= sortedToggles.Count) {
-					if (wrapSelection) {
+					if (wrapSelection && allowWrap) {
 						sum = 0;
 					}
 					else {

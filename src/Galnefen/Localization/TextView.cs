@@ -27,10 +27,14 @@ namespace Galnefen.Localization
 
 		private void OnValidate()
 		{
+			text = GetComponent<TMPro.TMP_Text>();
 		}
 
 		private void OnEnable()
 		{
+			// OnValidate runs only in the editor, so a view that was never validated finds its
+			// text here.
+			if (text == null) OnValidate();
 			Refresh();
 			// Subscribes after the first Refresh; the matching unsubscribe in OnDisable keeps
 			// disabled views from being refreshed.
