@@ -656,8 +656,7 @@ namespace Galnefen {
 			}
 		
 			// The static slot changes, and the event fires when fireEvent is set, only if this group
-			// holds focus; on an
-			// unfocused group, LoseFocus just resets its toggles and index.
+			// holds focus; on an unfocused group, LoseFocus just resets its toggles and index.
 			if (isFocused) {
 				ClearFocusedGroup(navScheme);
 				if (fireEvent) onLoseFocus?.Invoke();
