@@ -66,6 +66,7 @@ namespace Galnefen
         private ToggleButtonGroup saveGroup;
         private List<ToggleButton> watchingToggles;
         private SliderToggleButton watchingSlider;
+        private DropdownToggleButton watchingDropdown;
         private bool savedDirty;
         private bool savedBool;
         private int savedInt;
@@ -99,6 +100,12 @@ namespace Galnefen
                     watchingSlider = GetComponentInChildren<SliderToggleButton>();
                     watchingSlider.onNewValue += OnNewSliderValue;
                 }
+                if (controlType == ControlType.IntDropdown)
+                {
+                    // The dropdown's choices are given by the game through SetChoices.
+                    watchingDropdown = GetComponentInChildren<DropdownToggleButton>();
+                    watchingDropdown.onChoice += OnDropdownChoice;
+                }
 
                 // Only when a state is already assigned; otherwise the values appear when SetState
                 // is called.
@@ -126,6 +133,11 @@ namespace Galnefen
                 {
                     watchingSlider.onNewValue -= OnNewSliderValue;
                     watchingSlider = null;
+                }
+                if (controlType == ControlType.IntDropdown)
+                {
+                    watchingDropdown.onChoice -= OnDropdownChoice;
+                    watchingDropdown = null;
                 }
             }
         }
@@ -264,6 +276,14 @@ namespace Galnefen
                 // state is assigned.
                 saveState?.SetInt(optionKey, index);
             }
+            else if (controlType == ControlType.BoolToggle)
+            {
+                // A bool is a list of two toggles: the first is off, the second on.
+                group.BuildSortedToggleList(group.GetComponent<RectTransform>());
+                var index = group.sortedToggles.IndexOf(toggleButton);
+                onChangeBool?.Invoke(optionKey, index);
+                saveState?.SetBool(optionKey, index == 1);
+            }
 
             if (saveState != null)
             {
@@ -293,6 +313,23 @@ namespace Galnefen
                 onChangeInt?.Invoke(optionKey, intValue);
                 saveState?.SetInt(optionKey, intValue);
             }
+
+            if (saveState != null)
+            {
+                saveState.isDirty = true;
+            }
+        }
+
+        void OnDropdownChoice(int index)
+        {
+            if (suppressEvents)
+            {
+                return;
+            }
+
+            int intValue = index + intOffset;
+            onChangeInt?.Invoke(optionKey, intValue);
+            saveState?.SetInt(optionKey, intValue);
 
             if (saveState != null)
             {
@@ -339,7 +376,11 @@ namespace Galnefen
             switch (controlType)
             {
                 case ControlType.BoolToggle:
-                    Debug.LogWarning("BoolToggle not implemented");
+                    if (group.sortedToggles == null)
+                    {
+                        group.BuildSortedToggleList(group.GetComponent<RectTransform>());
+                    }
+                    group.sortedToggles[savedBool ? 1 : 0].isOn = true;
                     break;
                 case ControlType.IntSlider:
                     // Subtracting intOffset undoes the offset added on input: a stored 5 with
@@ -370,7 +411,16 @@ namespace Galnefen
                     }
                     break;
                 case ControlType.IntDropdown:
-                    Debug.LogWarning("IntDropdown not implemented");
+                    var dropdown = GetComponentInChildren<DropdownToggleButton>();
+                    try
+                    {
+                        // The choices already given are kept; only the selected one changes.
+                        dropdown.SetChoices(dropdown.choiceList.ToList(), savedInt - intOffset);
+                    }
+                    catch
+                    {
+                        Debug.LogError($"SettingsOptionView {name}: Dropdown index mismatch. Index: {savedInt - intOffset}.", this);
+                    }
                     break;
                 case ControlType.Custom:
                     Debug.LogWarning($"{name}: Trying to set a dictionary, but the ControlType is set to Custom", this);

@@ -125,7 +125,8 @@ namespace UnityEngine
             if (!type.IsDefined(typeof(SerializableAttribute), false)) return false;
             object instance;
             try { instance = Activator.CreateInstance(type, true); }
-            catch (MissingMethodException) { return false; }
+            // Like the engine's serializer, a type without a parameterless constructor is made without one.
+            catch (MissingMethodException) { instance = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
             CopyFields(value, instance, map, depth + 1);
             copy = instance;
             return true;

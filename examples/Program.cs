@@ -1,0 +1,109 @@
+/*
+ * The example host: does the engine's part through the stand-in. It points persistentDataPath at
+ * the folder given as the first argument (or a temp folder), boots scene 0, runs frames until the
+ * main menu shows, prints it, then reads commands from stdin until "exit" or a quit request:
+ *   click <button>   clicks the active button with that name or label
+ *   press <key>      presses and releases a keyboard key (enter, escape, upArrow, m...)
+ *   error            logs an exception, as a crash in game code would
+ *   frames <n>       runs n frames
+ *   show             prints the scene and the active buttons
+ */
+using System;
+using System.IO;
+using System.Linq;
+using Galnefen;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace Galnefen.Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Application.persistentDataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "galnefen-example");
+            Directory.CreateDirectory(Application.persistentDataPath);
+            Keyboard keyboard = InputSystem.AddDevice<Keyboard>();
+            InputSystem.AddDevice<Mouse>();
+            ExampleScenes.Boot();
+            if (!Engine.RunUntil(() => Object.FindObjectOfType<MainMenuView>() != null))
+            {
+                Console.WriteLine("the main menu was not reached");
+                return 1;
+            }
+            RunFrames(10);
+            Show();
+
+            string line;
+            while (!Engine.quitRequested && (line = Console.ReadLine()) != null && line.Trim() != "exit")
+            {
+                string[] words = line.Trim().Split(' ', 2);
+                string arg = words.Length > 1 ? words[1] : "";
+                switch (words[0])
+                {
+                    case "click":
+                        ToggleButton button = FindButton(arg);
+                        if (button == null) Console.WriteLine("no active button " + arg);
+                        else button.OnPointerClick(new PointerEventData(EventSystem.current));
+                        break;
+                    case "press":
+                        var key = (ButtonControl)InputControlPath.TryFindControl(keyboard, "<Keyboard>/" + arg);
+                        InputSystem.Press(key);
+                        RunFrames(1);
+                        InputSystem.Release(key);
+                        break;
+                    case "error":
+                        Debug.LogException(new InvalidOperationException("example crash"));
+                        break;
+                    case "frames":
+                        RunFrames(int.Parse(arg));
+                        break;
+                    case "show":
+                        break;
+                    case "":
+                        continue;
+                    default:
+                        Console.WriteLine("unknown command " + words[0]);
+                        continue;
+                }
+                RunFrames(30);
+                Show();
+            }
+            if (Engine.quitRequested) Console.WriteLine("quit requested");
+            return 0;
+        }
+
+        public static void RunFrames(int count)
+        {
+            for (int i = 0; i < count; i++) Engine.RunFrame();
+        }
+
+        static ToggleButton[] ActiveButtons()
+        {
+            return Object.FindObjectsOfType<ToggleButton>().Where(b => b.isActiveAndEnabled).ToArray();
+        }
+
+        static string LabelOf(ToggleButton button)
+        {
+            TMP_Text label = button.GetComponentInChildren<TMP_Text>();
+            return label != null && !string.IsNullOrEmpty(label.text) ? label.text : button.name;
+        }
+
+        public static ToggleButton FindButton(string name)
+        {
+            return ActiveButtons().FirstOrDefault(b => b.name == name) ?? ActiveButtons().FirstOrDefault(b => LabelOf(b) == name);
+        }
+
+        static void Show()
+        {
+            Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+            MainMenuView menu = Object.FindObjectOfType<MainMenuView>();
+            if (menu != null) Console.WriteLine("main menu, version " + menu.versionField.text);
+            Console.WriteLine("buttons: " + string.Join(", ", ActiveButtons().Select(LabelOf)));
+        }
+    }
+}
