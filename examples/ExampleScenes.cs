@@ -44,7 +44,7 @@ namespace Galnefen.Example
             UnityEngine.SceneManagement.SceneManager.LoadScene(0);
         }
 
-        /// <summary>The UI map: navigation scheme "Default", pointer actions and the pause menu's Menu.</summary>
+        /// <summary>The UI map (navigation scheme "Default", pointer actions, the pause menu's Menu) and the game's Player map.</summary>
         public static InputActionAsset CreateActions()
         {
             InputActionAsset asset = ScriptableObject.CreateInstance<InputActionAsset>();
@@ -59,6 +59,12 @@ namespace Galnefen.Example
             ui.AddAction("RightClick", InputActionType.Button, "<Mouse>/rightButton");
             ui.AddAction("Drag", InputActionType.Button, "<Mouse>/leftButton");
             ui.AddAction("Point", InputActionType.Value, "<Mouse>/position");
+            InputActionMap player = asset.AddActionMap("Player");
+            player.AddAction("Move").AddCompositeBinding("2DVector",
+                ("up", "<Keyboard>/w", null), ("down", "<Keyboard>/s", null),
+                ("left", "<Keyboard>/a", null), ("right", "<Keyboard>/d", null));
+            player.AddAction("Action1", InputActionType.Button, "<Keyboard>/space");
+            player.AddAction("Action2", InputActionType.Button, "<Keyboard>/e");
             return asset;
         }
 
@@ -151,15 +157,18 @@ namespace Galnefen.Example
             return pool;
         }
 
-        /// <summary>A view that opens and closes through its animator, inactive while closed.</summary>
-        static T View<T>(string name, Transform parent) where T : OpenCloseView
+        /// <summary>A view that opens and closes through its animator, inactive while closed unless told.</summary>
+        static T View<T>(string name, Transform parent, bool activeWhileClosed = false) where T : OpenCloseView
         {
             GameObject go = Child(name, parent);
-            go.SetActive(false);
-            go.AddComponent<Animator>().behaviours.Add(ScriptableObject.CreateInstance<SignalAnimationComplete>());
+            go.SetActive(activeWhileClosed);
+            Animator animator = go.AddComponent<Animator>();
+            animator.behaviours.Add(ScriptableObject.CreateInstance<SignalAnimationComplete>());
+            // Menus animate while the game is paused.
+            animator.updateMode = AnimatorUpdateMode.UnscaledTime;
             T view = go.AddComponent<T>();
-            view.activateOnOpen = true;
-            view.deactivateOnClose = true;
+            view.activateOnOpen = !activeWhileClosed;
+            view.deactivateOnClose = !activeWhileClosed;
             return view;
         }
 
@@ -194,7 +203,7 @@ namespace Galnefen.Example
         static AlertMenuController CreateAlertMenu()
         {
             AlertMenuController menu = Prefab<AlertMenuController>("AlertMenu");
-            AlertMenuView view = View<AlertMenuView>("View", menu.transform);
+            AlertMenuView view = View<AlertMenuView>("View", menu.transform, activeWhileClosed: true);
             view.headerField = Label("Header", view.transform);
             view.contentField = Label("Content", view.transform);
             view.timerField = Label("Timer", view.transform);

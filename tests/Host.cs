@@ -1,13 +1,12 @@
 /*
- * Test host: builds the toolbox prefab with its managers, as the game's scenes and prefabs would,
- * and runs the engine stand-in's frames. Every test starts from a fresh player and data folder.
+ * Test host: every test starts from a fresh player and data folder, boots the example's scene 0
+ * as the example host does, and drives it by clicking buttons, pressing keys and running frames.
  */
 using System;
 using System.IO;
-using Galnefen;
-using Galnefen.AssetManagement;
-using Galnefen.SaveSystem;
+using Galnefen.Example;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -19,7 +18,6 @@ namespace Galnefen.Tests
     {
         protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "galnefen-tests-" + Guid.NewGuid().ToString("N"));
         protected Keyboard keyboard;
-        protected InputActionAsset actions;
 
         protected HostTest()
         {
@@ -36,67 +34,48 @@ namespace Galnefen.Tests
             try { Directory.Delete(dataPath, true); } catch (IOException) { }
         }
 
-        /// <summary>A UI action map with confirm (enter), cancel (escape) and navigate (arrows).</summary>
-        protected InputActionAsset CreateActions()
+        /// <summary>Boots scene 0 and runs frames until the main menu is up.</summary>
+        protected MainMenuView BootToMainMenu()
         {
-            InputActionAsset asset = ScriptableObject.CreateInstance<InputActionAsset>();
-            InputActionMap ui = asset.AddActionMap("UI");
-            ui.AddAction("Confirm", InputActionType.Button, "<Keyboard>/enter");
-            ui.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
-            ui.AddAction("Navigate").AddCompositeBinding("2DVector",
-                ("up", "<Keyboard>/upArrow", null), ("down", "<Keyboard>/downArrow", null),
-                ("left", "<Keyboard>/leftArrow", null), ("right", "<Keyboard>/rightArrow", null));
-            ui.AddAction("Click", InputActionType.Button, "<Mouse>/leftButton");
-            ui.AddAction("RightClick", InputActionType.Button, "<Mouse>/rightButton");
-            ui.AddAction("Drag", InputActionType.Button, "<Mouse>/leftButton");
-            ui.AddAction("Point", InputActionType.Value, "<Mouse>/position");
-            return asset;
-        }
-
-        protected static T Prefab<T>(string name) where T : Component
-        {
-            return Engine.CreatePrefab(name).AddComponent<T>();
-        }
-
-        /// <summary>The toolbox prefab and its manager prefabs, wired as in the inspector.</summary>
-        protected GalnefenToolbox CreateToolbox()
-        {
-            GalnefenToolbox toolbox = Prefab<GalnefenToolbox>("Toolbox");
-            toolbox.errorManagerPrefab = Prefab<ErrorController>("ErrorManager");
-            toolbox.errorManagerPrefab.errorMenuReference = new AssetReferenceErrorMenu("error-menu");
-            toolbox.platformManagerPrefab = Prefab<PlatformController>("PlatformManager");
-
-            GameObject inputPrefab = Engine.CreatePrefab("InputManager");
-            actions = CreateActions();
-            inputPrefab.AddComponent<PlayerInput>().actions = actions;
-            toolbox.inputManagerPrefab = inputPrefab.AddComponent<GalnefenInput>();
-            GalnefenInput.NavigationScheme scheme = new GalnefenInput.NavigationScheme
-            {
-                name = "Keyboard", confirm = "Confirm", cancel = "Cancel", navigateAxis = "Navigate",
-                navigationType = GalnefenInput.NavigationScheme.NavigationType.Axis,
-            };
-            toolbox.inputManagerPrefab.navigationSchemes = new[] { scheme };
-
-            toolbox.textManagerPrefab = Prefab<TextController>("TextManager");
-            toolbox.textManagerPrefab.replacementData = new StringReplacementData[0];
-            toolbox.textManagerPrefab.controllerGlyphs = new System.Collections.Generic.List<ControllerGlyphMap>();
-
-            toolbox.settingsPrefab = Prefab<SettingsController>("SettingsManager");
-            toolbox.settingsPrefab.initializer = toolbox.settingsPrefab.gameObject.AddComponent<SettingsStateInitializer>();
-            return toolbox;
-        }
-
-        /// <summary>Instantiates the toolbox as the boot scene does and runs frames until it is ready.</summary>
-        protected GalnefenToolbox StartToolbox()
-        {
-            GalnefenToolbox toolbox = UnityEngine.Object.Instantiate(CreateToolbox());
-            Assert.True(Engine.RunUntil(() => toolbox.isReady), "the toolbox never became ready");
-            return toolbox;
+            ExampleScenes.Boot();
+            Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuView>() != null), "the main menu was never shown");
+            RunFrames(5);
+            return UnityEngine.Object.FindObjectOfType<MainMenuView>();
         }
 
         protected void RunFrames(int count)
         {
             for (int i = 0; i < count; i++) Engine.RunFrame();
+        }
+
+        /// <summary>Runs frames until the condition holds, for at most five seconds of real time.</summary>
+        protected bool RunUntil(Func<bool> condition)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && clock.ElapsedMilliseconds < 5000)
+            {
+                Engine.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            return condition();
+        }
+
+        /// <summary>Clicks the active button with this name or label, then runs a few frames.</summary>
+        protected void Click(string name)
+        {
+            ToggleButton button = Program.FindButton(name);
+            Assert.True(button != null, "no active button " + name);
+            button.OnPointerClick(new PointerEventData(EventSystem.current));
+            RunFrames(3);
+        }
+
+        protected void Press(string key)
+        {
+            var control = (ButtonControl)InputControlPath.TryFindControl(keyboard, "<Keyboard>/" + key);
+            InputSystem.Press(control);
+            RunFrames(1);
+            InputSystem.Release(control);
+            RunFrames(1);
         }
     }
 }

@@ -1,7 +1,9 @@
 /*
- * The toolbox job: the boot object starts the error, platform, input, text and settings managers,
- * settings come up from defaults, and the boot scene moves on to the next scene once it is ready.
+ * The toolbox job and the start: scene 0's toolbox starts the error, platform, input, text and
+ * settings managers, settings come up from defaults, and InitializeScene moves on to scene 1,
+ * which goes on to the main menu.
  */
+using Galnefen.Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -11,18 +13,16 @@ namespace Galnefen.Tests
     public class ToolboxTests : HostTest
     {
         [Fact]
-        public void BootSceneStartsManagersAndLoadsTheNextScene()
+        public void BootSceneStartsManagersAndReachesTheMainMenu()
         {
-            bool menuLoaded = false;
-            Engine.RegisterScene(0, "0_Init", () =>
-            {
-                Object.Instantiate(CreateToolbox());
-                new GameObject("Init").AddComponent<InitializeScene>();
-            });
-            Engine.RegisterScene(1, "1_Next", () => menuLoaded = true);
-            SceneManager.LoadScene(0);
+            bool sceneOneLoaded = false;
+            SceneManager.sceneLoaded += (scene, mode) => sceneOneLoaded |= scene.buildIndex == 1;
+            MainMenuView menu = BootToMainMenu();
 
-            Assert.True(Engine.RunUntil(() => menuLoaded));
+            Assert.True(sceneOneLoaded);
+            Assert.Equal(ExampleScenes.MainMenuScene, SceneManager.GetActiveScene().name);
+            Assert.Equal(ExampleScenes.Version, menu.versionField.text);
+            Assert.Null(Object.FindObjectOfType<InitializeScene>());
             GalnefenToolbox toolbox = GalnefenToolbox.I;
             Assert.NotNull(toolbox.errorManager);
             Assert.Same(GalnefenInput.I, toolbox.input);
@@ -30,7 +30,7 @@ namespace Galnefen.Tests
             Assert.Same(SettingsController.I, toolbox.settings);
             BaseSettings settings = Assert.IsType<BaseSettings>(toolbox.settings.state);
             Assert.Equal(1f, settings.audio.masterLevel);
-            // The toolbox and its managers survive the scene change.
+            // The toolbox and its managers survive the scene changes.
             Assert.True(toolbox.input.gameObject.activeInHierarchy);
         }
     }

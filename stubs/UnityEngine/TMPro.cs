@@ -13,11 +13,18 @@ namespace TMPro
 
     public class TMP_Text : MaskableGraphic
     {
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public bool enableWordWrapping { get; set; } = true;
-        public string text { get; set; } = "";
-        public TMP_FontAsset font { get; set; }
-        public float fontSize { get; set; } = 36f;
+        // Serialized, so copies of a prefab keep what the prefab's text says.
+        [SerializeField] protected string m_text = "";
+        [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
+        [SerializeField] protected bool m_enableWordWrapping = true;
+        [SerializeField] protected TMP_FontAsset m_fontAsset;
+        [SerializeField] protected float m_fontSize = 36f;
+
+        public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }
+        public bool enableWordWrapping { get => m_enableWordWrapping; set => m_enableWordWrapping = value; }
+        public string text { get => m_text; set => m_text = value; }
+        public TMP_FontAsset font { get => m_fontAsset; set => m_fontAsset = value; }
+        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
         public Material fontSharedMaterial { get; set; }
         public bool isOrthographic { get; set; }
     }

@@ -1,0 +1,93 @@
+/*
+ * The menu jobs, driven as a player would from the example's main menu: new game, links, quit,
+ * settings, the pause menu's branches and the alert menu's prompts.
+ */
+using System.Threading.Tasks;
+using Galnefen.Example;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Galnefen.Tests
+{
+    public class MenuTests : HostTest
+    {
+        T Await<T>(Task<T> task)
+        {
+            Assert.True(RunUntil(() => task.IsCompleted), "the task never finished");
+            return task.Result;
+        }
+
+        [Fact]
+        public void MainMenuOpensLinksQuitsAndStartsANewGame()
+        {
+            BootToMainMenu();
+            Click("Discord");
+            Assert.Equal("http://studio.example/discord", Application.lastOpenedURL);
+            Click("Quit");
+            Assert.True(Engine.quitRequested);
+            Click("NewGame");
+            RunFrames(2);
+            Assert.Equal(ExampleScenes.GameScene, SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void SettingsOpensFromTheMainMenuAndBackResolvesIt()
+        {
+            BootToMainMenu();
+            Click("Settings");
+            SettingsMenuController settings = Await(GalnefenToolbox.I.GetSettingsMenu());
+            Assert.True(RunUntil(() => settings.view.isOpen));
+            Click("Back");
+            Assert.True(RunUntil(() => settings.view.isClosed));
+        }
+
+        [Fact]
+        public void PauseResumesAndGoesToTheMainMenuAfterTheDiscardPrompt()
+        {
+            BootToMainMenu();
+            Click("NewGame");
+            RunFrames(2);
+            Click("Pause");
+            PauseMenuController pause = Await(GalnefenToolbox.I.GetPauseMenu());
+            Assert.True(RunUntil(() => pause.view.isOpen));
+            Assert.True(GalnefenToolbox.I.isPaused);
+            Assert.Equal(0f, Time.timeScale);
+            Click("Resume");
+            Assert.True(RunUntil(() => !GalnefenToolbox.I.isPaused && Time.timeScale == 1f));
+
+            Click("Pause");
+            Assert.True(RunUntil(() => pause.view.isOpen));
+            Click("MainMenu");
+            AlertMenuController alert = Await(GalnefenToolbox.I.GetAlertMenu());
+            Assert.True(RunUntil(() => alert.view.isOpen));
+            Click(pause.unsavedAlertNo);
+            Assert.True(RunUntil(() => !AlertMenuController.isActive));
+            Assert.True(pause.view.isOpen);
+            Click("MainMenu");
+            Assert.True(RunUntil(() => alert.view.isOpen));
+            Click(pause.unsavedAlertYes);
+            Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == ExampleScenes.MainMenuScene));
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void AlertReturnsTheChosenOptionAndTheTimerDeclines()
+        {
+            BootToMainMenu();
+            AlertMenuController alert = Await(GalnefenToolbox.I.GetAlertMenu());
+            Task<int> options = alert.PromptOptions("Pick", "One of three", "Red", "Green", "Blue");
+            RunFrames(20);
+            Click("Green");
+            Assert.Equal(1, Await(options));
+
+            Task<bool> confirm = alert.PromptConfirm("Sure?", "Yes or no");
+            RunFrames(20);
+            Press("escape");
+            Assert.False(Await(confirm));
+
+            Task<bool> timer = alert.PromptConfirmTimer("Keep?", "Reverts soon", 1);
+            Assert.False(Await(timer));
+        }
+    }
+}
