@@ -1,12 +1,14 @@
 /*
  * The example game's scenes and prefabs, built in code where a game keeps them in scene and prefab
  * files: boot scene 0 (the toolbox and InitializeScene), scene 1 (goes on to the main menu), the
- * main menu scene, a game scene with a pause button, and the alert, settings, pause and error menus
+ * main menu scene with its save menu, a game scene with a pause button, and the alert, settings, pause and error menus
  * that the toolbox and error manager load as addressables.
  */
 using System.Collections.Generic;
+using System.Reflection;
 using Galnefen.AssetManagement;
 using Galnefen.Examples;
+using Galnefen.SaveSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -186,10 +188,53 @@ namespace Galnefen.Example
             view.discordButton = Button("Discord", view.buttonGroup);
             view.debugButton = Button("Debug", view.buttonGroup);
             view.versionField = Label("Version", root.transform);
-            view.ShowContinueButton(false);
-            MainMenuController controller = root.AddComponent<MainMenuController>();
+            ExampleMainMenuController controller = root.AddComponent<ExampleMainMenuController>();
             controller.view = view;
             controller.startSceneName = GameScene;
+            controller.saveMenu = CreateSaveMenu(root.transform);
+        }
+
+        /// <summary>Sets a private serialized field, as the inspector does.</summary>
+        static void SetField(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        }
+
+        static SaveMenuController CreateSaveMenu(Transform parent)
+        {
+            SaveMenuController menu = Child("SaveMenu", parent).AddComponent<SaveMenuController>();
+            menu.saveLocation = SaveLocation.Saves;
+            SaveMenuView view = View<SaveMenuView>("View", menu.transform);
+            view.footerButtonGroup = Group("Footer", view.transform);
+            SetField(view, "loadButton", Button("LoadSave", view.footerButtonGroup));
+            SetField(view, "deleteButton", Button("DeleteSave", view.footerButtonGroup));
+            SetField(view, "closeButton", Button("CloseSaves", view.footerButtonGroup));
+
+            SaveListView list = Child("List", view.transform).AddComponent<SaveListView>();
+            list.buttonGroup = Group("Saves", list.transform);
+            SetField(list, "noSavesText", Label("NoSaves", list.transform, "No saves"));
+            SetField(list, "savesContainer", list.buttonGroup.transform);
+            PrefabPool pool = Child("Pool", list.transform).AddComponent<PrefabPool>();
+            pool.prefab = Child("PanelTemplate", view.transform);
+            pool.prefab.SetActive(false);
+            SavePanelView panel = pool.prefab.AddComponent<SavePanelView>();
+            panel.button = pool.prefab.AddComponent<ToggleButton>();
+            SetSaveFields(panel, pool.prefab.transform);
+            SetField(list, "savePanelPool", pool);
+            SetField(view, "list", list);
+
+            SaveDetailsView details = Child("Details", view.transform).AddComponent<SaveDetailsView>();
+            SetSaveFields(details, details.transform);
+            SetField(view, "details", details);
+            menu.view = view;
+            return menu;
+        }
+
+        static void SetSaveFields(MonoBehaviour saveView, Transform parent)
+        {
+            SetField(saveView, "titleText", Label("Title", parent));
+            SetField(saveView, "dateText", Label("Date", parent));
+            SetField(saveView, "snapshotImage", Child("Snapshot", parent).AddComponent<Image>());
         }
 
         static void BuildGame()

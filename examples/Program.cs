@@ -4,6 +4,7 @@
  * main menu shows, prints it, then reads commands from stdin until "exit" or a quit request:
  *   click <button>   clicks the active button with that name or label
  *   press <key>      presses and releases a keyboard key (enter, escape, upArrow, m...)
+ *   save <name>      persists a new save with that name
  *   error            logs an exception, as a crash in game code would
  *   frames <n>       runs n frames
  *   show             prints the scene and the active buttons
@@ -12,6 +13,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Galnefen;
+using Galnefen.SaveSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -55,6 +57,13 @@ namespace Galnefen.Example
                         InputSystem.Press(key);
                         RunFrames(1);
                         InputSystem.Release(key);
+                        break;
+                    case "save":
+                        VoSave save = new VoSave();
+                        save.metadata.name = arg;
+                        VoSaveSystem.I.UpdateSaveMetadata(save);
+                        VoSaveSystem.I.PersistSaveLocally(save).Wait();
+                        Console.WriteLine("saved " + save.metadata.saveId);
                         break;
                     case "error":
                         Debug.LogException(new InvalidOperationException("example crash"));
