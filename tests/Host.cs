@@ -60,6 +60,19 @@ namespace Galnefen.Tests
             return condition();
         }
 
+        /// <summary>Runs frames until the task is done, as the engine's loop would, and gives its result.</summary>
+        protected T Await<T>(System.Threading.Tasks.Task<T> task)
+        {
+            Await((System.Threading.Tasks.Task)task);
+            return task.Result;
+        }
+
+        protected void Await(System.Threading.Tasks.Task task)
+        {
+            Assert.True(RunUntil(() => task.IsCompleted), "the task never finished");
+            task.GetAwaiter().GetResult();
+        }
+
         /// <summary>Clicks the active button with this name or label, then runs a few frames.</summary>
         protected void Click(string name)
         {

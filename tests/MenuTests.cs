@@ -12,12 +12,6 @@ namespace Galnefen.Tests
 {
     public class MenuTests : HostTest
     {
-        T Await<T>(Task<T> task)
-        {
-            Assert.True(RunUntil(() => task.IsCompleted), "the task never finished");
-            return task.Result;
-        }
-
         [Fact]
         public void MainMenuOpensLinksQuitsAndStartsANewGame()
         {
