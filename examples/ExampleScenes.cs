@@ -106,7 +106,9 @@ namespace Galnefen.Example
             toolbox.textManagerPrefab.controllerGlyphs = new List<ControllerGlyphMap>();
 
             toolbox.settingsPrefab = Prefab<SettingsController>("SettingsManager");
-            toolbox.settingsPrefab.initializer = toolbox.settingsPrefab.gameObject.AddComponent<SettingsStateInitializer>();
+            toolbox.settingsPrefab.initializer = toolbox.settingsPrefab.gameObject.AddComponent<ExampleSettingsInitializer>();
+            toolbox.settingsPrefab.gameObject.AddComponent<ResolutionSettingsController>().settingsController = toolbox.settingsPrefab;
+            toolbox.settingsPrefab.gameObject.AddComponent<UIScaleSettingsController>().settingsController = toolbox.settingsPrefab;
             return toolbox;
         }
 
@@ -316,6 +318,15 @@ namespace Galnefen.Example
             AddCategory(view, tabs, audio, "audio");
             Slider(Option("Master", audio, SettingsOptionView.ControlType.FloatSlider, "masterLevel"), 0f, 1f);
 
+            SettingsCategoryView game = View<SettingsCategoryView>("Game", view.transform);
+            AddCategory(view, tabs, game, "game");
+            SettingsOptionView subtitles = Option("Subtitles", game, SettingsOptionView.ControlType.BoolToggle, "subtitles");
+            Button("SubtitlesOff", subtitles.group, ToggleButton.Behavior.Toggle);
+            Button("SubtitlesOn", subtitles.group, ToggleButton.Behavior.Toggle);
+            SettingsOptionView difficulty = Option("Difficulty", game, SettingsOptionView.ControlType.IntDropdown, "difficulty");
+            Dropdown("DifficultyDropdown", difficulty.group, view.transform).gameObject
+                .AddComponent<ExampleDropdownChoices>().choices = new[] { "Easy", "Normal", "Hard" };
+
             // The apply row joins whichever category is open.
             view.applyOptionGroup = Option("Apply", graphics, SettingsOptionView.ControlType.Custom, null);
             view.applyOptionGroup.transform.SetParent(view.transform, false);
@@ -370,10 +381,11 @@ namespace Galnefen.Example
             DropdownToggleButtonChoices choices = Child(name + "Choices", menu).AddComponent<DropdownToggleButtonChoices>();
             choices.gameObject.SetActive(false);
             choices.cancelButton = Child("Cancel", choices.transform).AddComponent<UnityEngine.UI.Button>();
-            GameObject scroll = Child("Scroll", choices.transform);
-            scroll.AddComponent<ScrollRect>().content = Child("Content", scroll.transform).GetComponent<RectTransform>();
-            choices.scrollHelper = scroll.AddComponent<ScrollToSelected>();
-            choices.buttonGroup = Group("Buttons", scroll.GetComponent<ScrollRect>().content);
+            ScrollRect scroll = Child("Scroll", choices.transform).AddComponent<ScrollRect>();
+            scroll.viewport = Child("Viewport", scroll.transform).GetComponent<RectTransform>();
+            choices.buttonGroup = Group("Content", scroll.viewport);
+            scroll.content = choices.buttonGroup.GetComponent<RectTransform>();
+            choices.scrollHelper = scroll.gameObject.AddComponent<ScrollToSelected>();
             choices.buttonPool = Pool(choices.buttonGroup, choices.transform);
             dropdown.choiceView = choices;
             return dropdown;
