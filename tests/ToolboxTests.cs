@@ -28,7 +28,7 @@ namespace Galnefen.Tests
             Assert.Same(GalnefenInput.I, toolbox.input);
             Assert.Same(TextController.I, toolbox.text);
             Assert.Same(SettingsController.I, toolbox.settings);
-            BaseSettings settings = Assert.IsType<BaseSettings>(toolbox.settings.state);
+            BaseSettings settings = Assert.IsType<ExampleSettings>(toolbox.settings.state);
             Assert.Equal(1f, settings.audio.masterLevel);
             // The toolbox and its managers survive the scene changes.
             Assert.True(toolbox.input.gameObject.activeInHierarchy);
