@@ -269,6 +269,12 @@ namespace Galnefen.Example
             view.settingsButton = Button("Settings", view.buttonGroup);
             view.menuButton = Button("MainMenu", view.buttonGroup);
             view.quitButton = Button("Quit", view.buttonGroup);
+            // The game's own button: restart ends the pause with a custom request.
+            ToggleButton restart = Button("Restart", view.buttonGroup);
+            CustomPauseMenuButton custom = restart.gameObject.AddComponent<CustomPauseMenuButton>();
+            SetField(custom, "button", restart);
+            SetField(custom, "unpauseRequestType", "Restart");
+            SetField(custom, "pauseMenuController", menu);
             menu.view = view;
             return menu;
         }

@@ -66,6 +66,24 @@ namespace Galnefen.Tests
         }
 
         [Fact]
+        public void CustomPauseButtonEndsThePauseWithItsRequestAfterThePrompt()
+        {
+            BootToMainMenu();
+            Click("NewGame");
+            RunFrames(2);
+            Click("Pause");
+            PauseMenuController pause = Await(GalnefenToolbox.I.GetPauseMenu());
+            Assert.True(RunUntil(() => pause.view.isOpen));
+            Click("Restart");
+            AlertMenuController alert = Await(GalnefenToolbox.I.GetAlertMenu());
+            Assert.True(RunUntil(() => alert.view.isOpen));
+            Click(pause.unsavedAlertYes);
+            Assert.True(RunUntil(() => !GalnefenToolbox.I.isPaused));
+            Assert.Equal(UnpauseType.Custom, pause.unpauseRequest.type);
+            Assert.Equal("Restart", pause.unpauseRequest.customType);
+        }
+
+        [Fact]
         public void AlertReturnsTheChosenOptionAndTheTimerDeclines()
         {
             BootToMainMenu();
