@@ -50,7 +50,7 @@ namespace Galnefen.Example
                     case "click":
                         ToggleButton button = FindButton(arg);
                         if (button == null) Console.WriteLine("no active button " + arg);
-                        else button.OnPointerClick(new PointerEventData(EventSystem.current));
+                        else Click(button);
                         break;
                     case "press":
                         var key = (ButtonControl)InputControlPath.TryFindControl(keyboard, "<Keyboard>/" + arg);
@@ -89,6 +89,13 @@ namespace Galnefen.Example
         public static void RunFrames(int count)
         {
             for (int i = 0; i < count; i++) Engine.RunFrame();
+        }
+
+        /// <summary>Clicks the button as the engine's event system does: an exception from its handlers is logged.</summary>
+        public static void Click(ToggleButton button)
+        {
+            try { button.OnPointerClick(new PointerEventData(EventSystem.current)); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         static ToggleButton[] ActiveButtons()

@@ -6,7 +6,6 @@ using System;
 using System.IO;
 using Galnefen.Example;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -78,13 +77,13 @@ namespace Galnefen.Tests
         {
             ToggleButton button = Program.FindButton(name);
             Assert.True(button != null, "no active button " + name);
-            button.OnPointerClick(new PointerEventData(EventSystem.current));
+            Program.Click(button);
             RunFrames(3);
         }
 
         protected void Press(string key)
         {
-            var control = (ButtonControl)InputControlPath.TryFindControl(keyboard, "<Keyboard>/" + key);
+            var control = keyboard[key];
             InputSystem.Press(control);
             RunFrames(1);
             InputSystem.Release(control);

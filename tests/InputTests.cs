@@ -1,0 +1,132 @@
+/*
+ * Input, platform and error screen jobs: action watchers, disable requests, waiting for input,
+ * pointer clicks, the primary input switch, and the crash screen with its buttons.
+ */
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Galnefen.Tests
+{
+    public class InputTests : HostTest
+    {
+        [Fact]
+        public void HeldActionGoesDownOnRepeatingAndUp()
+        {
+            BootToMainMenu();
+            GalnefenInput input = GalnefenInput.I;
+            input.StartProcessingAction("Action1");
+            InputSystem.Press(keyboard["space"]);
+            RunFrames(1);
+            float pressedAt = Time.realtimeSinceStartup;
+            Assert.True(input.IsActionDown("Action1"));
+            RunFrames(1);
+            Assert.False(input.IsActionDown("Action1"));
+            Assert.True(input.IsActionOn("Action1"));
+            Assert.False(input.IsActionRepeating("Action1"));
+
+            Assert.True(RunUntil(() => input.IsActionRepeating("Action1")));
+            Assert.True(Time.realtimeSinceStartup - pressedAt >= input.defaultRepeatDelay);
+            InputSystem.Release(keyboard["space"]);
+            Assert.True(RunUntil(() => input.IsActionUp("Action1")));
+            RunFrames(1);
+            Assert.False(input.IsActionOn("Action1") || input.IsActionUp("Action1"));
+        }
+
+        [Fact]
+        public void DisableRequestsBlockNavigationUntilTheLastIsRemoved()
+        {
+            BootToMainMenu();
+            GalnefenInput input = GalnefenInput.I;
+            input.AddDisableRequest();
+            input.AddDisableRequest();
+            input.RemoveDisableRequest();
+            InputSystem.Press(keyboard["enter"]);
+            RunFrames(2);
+            Assert.False(input.IsConfirmButtonDown(ignoreDisabled: true));
+            InputSystem.Release(keyboard["enter"]);
+            RunFrames(2);
+
+            input.RemoveDisableRequest();
+            InputSystem.Press(keyboard["enter"]);
+            RunFrames(1);
+            Assert.True(input.IsConfirmButtonDown());
+            InputSystem.Release(keyboard["enter"]);
+            RunFrames(2);
+        }
+
+        [Fact]
+        public void WaitForAnyInputHoldsInputUntilConfirm()
+        {
+            BootToMainMenu();
+            GalnefenInput input = GalnefenInput.I;
+            var wait = input.WaitForAnyInput();
+            RunFrames(3);
+            Assert.False(wait.IsCompleted);
+            Assert.True(input.isDisabled);
+            Press("enter");
+            Await(wait);
+            Assert.False(input.isDisabled);
+        }
+
+        [Fact]
+        public void MouseClicksOutsideTheCanvasReachTheClickHandlers()
+        {
+            BootToMainMenu();
+            GalnefenInput input = GalnefenInput.I;
+            Mouse mouse = Mouse.current;
+            Vector2? clicked = null, rightClicked = null;
+            input.onClick += p => clicked = p;
+            input.onRightClick += p => rightClicked = p;
+            var spot = new Vector2(Screen.width - 2, Screen.height - 2);
+            InputSystem.Set(mouse.position, spot);
+            InputSystem.Press(mouse.leftButton);
+            RunFrames(1);
+            InputSystem.Release(mouse.leftButton);
+            InputSystem.Press(mouse.rightButton);
+            RunFrames(2);
+            Assert.True(PlatformState.isUsingMouse);
+            Assert.Equal(spot, clicked);
+            Assert.Equal(spot, rightClicked);
+        }
+
+        [Fact]
+        public void PrimaryInputFollowsTheLastDeviceUsed()
+        {
+            BootToMainMenu();
+            Gamepad pad = InputSystem.AddDevice<Gamepad>();
+            InputSystem.Press(pad.buttonSouth);
+            RunFrames(2);
+            Assert.True(PlatformState.isUsingGamepad);
+            Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+
+            InputSystem.Release(pad.buttonSouth);
+            InputSystem.Set(Mouse.current.position, new Vector2(3, 3));
+            RunFrames(2);
+            Assert.True(PlatformState.isUsingMouse);
+            Assert.False(PlatformState.isUsingGamepad);
+            Assert.False(GalnefenToolbox.I.platform.isHidingCursor);
+            Assert.True(Cursor.visible);
+        }
+
+        [Fact]
+        public void AnExceptionBringsUpTheCrashScreenWhoseButtonsWork()
+        {
+            BootToMainMenu();
+            Click("Debug");
+            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorDisplayController>() != null));
+            RunFrames(3);
+            ErrorDisplayView view = UnityEngine.Object.FindObjectOfType<ErrorDisplayView>();
+            Assert.Contains("This is a test exception thrown from the menu!", view.stackField.text);
+
+            Click("Email");
+            Assert.StartsWith("mailto:", Application.lastOpenedURL);
+            Assert.Contains("test%20exception", Application.lastOpenedURL);
+            Click("Copy");
+            Assert.StartsWith(BuildData.I.buildVersion, GUIUtility.systemCopyBuffer);
+            Assert.Contains("---STACK TRACE---", GUIUtility.systemCopyBuffer);
+            Click("Quit");
+            Assert.True(Engine.quitRequested);
+        }
+    }
+}
