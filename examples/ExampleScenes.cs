@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Galnefen.AssetManagement;
 using Galnefen.Examples;
+using Galnefen.Localization;
 using Galnefen.SaveSystem;
 using TMPro;
 using UnityEngine;
@@ -46,28 +47,42 @@ namespace Galnefen.Example
             UnityEngine.SceneManagement.SceneManager.LoadScene(0);
         }
 
+        /// <summary>The control schemes GalnefenInput switches between; every binding belongs to both.</summary>
+        const string Schemes = "Standard;NintendoSwitch";
+
         /// <summary>The UI map (navigation scheme "Default", pointer actions, the pause menu's Menu) and the game's Player map.</summary>
         public static InputActionAsset CreateActions()
         {
             InputActionAsset asset = ScriptableObject.CreateInstance<InputActionAsset>();
             InputActionMap ui = asset.AddActionMap("UI");
-            ui.AddAction("Confirm", InputActionType.Button, "<Keyboard>/enter").AddBinding("<Gamepad>/buttonSouth");
-            ui.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape").AddBinding("<Gamepad>/buttonEast");
-            ui.AddAction("Menu", InputActionType.Button, "<Keyboard>/m").AddBinding("<Gamepad>/start");
+            ui.AddAction("Confirm", InputActionType.Button).AddBinding("<Keyboard>/enter", Schemes).AddBinding("<Gamepad>/buttonSouth", Schemes);
+            ui.AddAction("Cancel", InputActionType.Button).AddBinding("<Keyboard>/escape", Schemes).AddBinding("<Gamepad>/buttonEast", Schemes);
+            ui.AddAction("Menu", InputActionType.Button).AddBinding("<Keyboard>/m", Schemes).AddBinding("<Gamepad>/start", Schemes);
             ui.AddAction("Navigate").AddCompositeBinding("2DVector",
-                ("up", "<Keyboard>/upArrow", null), ("down", "<Keyboard>/downArrow", null),
-                ("left", "<Keyboard>/leftArrow", null), ("right", "<Keyboard>/rightArrow", null));
-            ui.AddAction("Click", InputActionType.Button, "<Mouse>/leftButton");
-            ui.AddAction("RightClick", InputActionType.Button, "<Mouse>/rightButton");
-            ui.AddAction("Drag", InputActionType.Button, "<Mouse>/leftButton");
-            ui.AddAction("Point", InputActionType.Value, "<Mouse>/position");
+                ("up", "<Keyboard>/upArrow", Schemes), ("down", "<Keyboard>/downArrow", Schemes),
+                ("left", "<Keyboard>/leftArrow", Schemes), ("right", "<Keyboard>/rightArrow", Schemes));
+            ui.AddAction("Click", InputActionType.Button).AddBinding("<Mouse>/leftButton", Schemes);
+            ui.AddAction("RightClick", InputActionType.Button).AddBinding("<Mouse>/rightButton", Schemes);
+            ui.AddAction("Drag", InputActionType.Button).AddBinding("<Mouse>/leftButton", Schemes);
+            ui.AddAction("Point", InputActionType.Value).AddBinding("<Mouse>/position", Schemes);
             InputActionMap player = asset.AddActionMap("Player");
             player.AddAction("Move").AddCompositeBinding("2DVector",
-                ("up", "<Keyboard>/w", null), ("down", "<Keyboard>/s", null),
-                ("left", "<Keyboard>/a", null), ("right", "<Keyboard>/d", null));
-            player.AddAction("Action1", InputActionType.Button, "<Keyboard>/space");
-            player.AddAction("Action2", InputActionType.Button, "<Keyboard>/e");
+                ("up", "<Keyboard>/w", Schemes), ("down", "<Keyboard>/s", Schemes),
+                ("left", "<Keyboard>/a", Schemes), ("right", "<Keyboard>/d", Schemes));
+            player.AddAction("Action1", InputActionType.Button).AddBinding("<Keyboard>/space", Schemes);
+            player.AddAction("Action2", InputActionType.Button).AddBinding("<Keyboard>/e", Schemes);
             return asset;
+        }
+
+        /// <summary>A glyph map from pairs of control name and sprite name.</summary>
+        static ControllerGlyphMap GlyphMap(string controllerId, params string[] pairs)
+        {
+            ControllerGlyphMap map = ScriptableObject.CreateInstance<ControllerGlyphMap>();
+            map.name = controllerId;
+            map.controllerId = controllerId;
+            map.glyphs = new List<ControlGlyphPair>();
+            for (int i = 0; i < pairs.Length; i += 2) map.glyphs.Add(new ControlGlyphPair { controlName = pairs[i], spriteName = pairs[i + 1] });
+            return map;
         }
 
         static T Prefab<T>(string name) where T : Component
@@ -102,8 +117,15 @@ namespace Galnefen.Example
             };
 
             toolbox.textManagerPrefab = Prefab<TextController>("TextManager");
-            toolbox.textManagerPrefab.replacementData = new StringReplacementData[0];
-            toolbox.textManagerPrefab.controllerGlyphs = new List<ControllerGlyphMap>();
+            StringReplacementData names = ScriptableObject.CreateInstance<StringReplacementData>();
+            names.replacements = new[] { new StringReplacement("{game}", "Galnefen Example") };
+            toolbox.textManagerPrefab.replacementData = new[] { names };
+            toolbox.textManagerPrefab.keyboardGlyphs = GlyphMap("Keyboard", "enter", "Key_Enter", "escape", "Key_Esc");
+            toolbox.textManagerPrefab.fallbackGlyphs = GlyphMap("Gamepad", "buttonSouth", "Pad_A", "buttonEast", "Pad_B", "start", "Pad_Start");
+            toolbox.textManagerPrefab.controllerGlyphs = new List<ControllerGlyphMap>
+            {
+                GlyphMap("SwitchPro", "buttonSouth", "Switch_B", "buttonEast", "Switch_A", "start", "Switch_Plus"),
+            };
 
             toolbox.settingsPrefab = Prefab<SettingsController>("SettingsManager");
             toolbox.settingsPrefab.initializer = toolbox.settingsPrefab.gameObject.AddComponent<ExampleSettingsInitializer>();
@@ -190,6 +212,7 @@ namespace Galnefen.Example
             view.discordButton = Button("Discord", view.buttonGroup);
             view.debugButton = Button("Debug", view.buttonGroup);
             view.versionField = Label("Version", root.transform);
+            Label("Hint", root.transform).gameObject.AddComponent<TextView>().baseString = "{game}: [UI/Confirm] to choose, [UI/Cancel] to go back";
             ExampleMainMenuController controller = root.AddComponent<ExampleMainMenuController>();
             controller.view = view;
             controller.startSceneName = GameScene;

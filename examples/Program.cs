@@ -13,6 +13,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Galnefen;
+using Galnefen.Localization;
 using Galnefen.SaveSystem;
 using TMPro;
 using UnityEngine;
@@ -53,7 +54,10 @@ namespace Galnefen.Example
                         else Click(button);
                         break;
                     case "press":
-                        var key = (ButtonControl)InputControlPath.TryFindControl(keyboard, "<Keyboard>/" + arg);
+                        // "press pad:buttonSouth" presses a gamepad's button, connecting a gamepad first if none is.
+                        var key = arg.StartsWith("pad:")
+                            ? (ButtonControl)InputControlPath.TryFindControl(Gamepad.current ?? InputSystem.AddDevice<Gamepad>(), "<Gamepad>/" + arg.Substring(4))
+                            : (ButtonControl)InputControlPath.TryFindControl(keyboard, "<Keyboard>/" + arg);
                         InputSystem.Press(key);
                         RunFrames(1);
                         InputSystem.Release(key);
@@ -119,6 +123,7 @@ namespace Galnefen.Example
             Console.WriteLine("scene: " + SceneManager.GetActiveScene().name);
             MainMenuView menu = Object.FindObjectOfType<MainMenuView>();
             if (menu != null) Console.WriteLine("main menu, version " + menu.versionField.text);
+            foreach (TextView view in Object.FindObjectsOfType<TextView>()) Console.WriteLine("text: " + view.text.text);
             Console.WriteLine("buttons: " + string.Join(", ", ActiveButtons().Select(LabelOf)));
         }
     }

@@ -38,6 +38,8 @@ namespace Galnefen.Tests
         {
             ExampleScenes.Boot();
             Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuView>() != null), "the main menu was never shown");
+            // The player starts at the mouse; the primary input is static and would carry over from the last test.
+            InputSystem.Set(Mouse.current.position, Vector2.zero);
             RunFrames(5);
             return UnityEngine.Object.FindObjectOfType<MainMenuView>();
         }
