@@ -150,6 +150,7 @@ namespace UnityEngine
             }
             if (typeof(Transform).IsAssignableFrom(type) && components.Count > 0) return transform;
             Component c = (Component)Activator.CreateInstance(type, true);
+            Cloner.FillSerializableFields(c);
             c.Attach(this);
             components.Add(c);
             return c;
