@@ -1,9 +1,10 @@
 /*
- * Game design and helper jobs: the deck, resources with their max behaviours, and meshes built
- * from outlines.
+ * Game design and helper jobs: the deck, resources with their max behaviours and views, and
+ * meshes built from outlines.
  */
 using System.Collections.Generic;
 using Galnefen.GameDesign.Resources;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -75,6 +76,34 @@ namespace Galnefen.Tests
             health.LoseMax(2, ResourceMaxBehaviour.FillToMax);
             Assert.Equal(6, health.amount);
             Assert.True(health.isAtMax);
+        }
+
+        [Fact]
+        public void BarAndLabelAnimateToTheResourcesNewAmount()
+        {
+            // Built as a scene holds them, with the fields the inspector fills.
+            ResourceBarView bar = new GameObject("Bar", typeof(RectTransform)).AddComponent<ResourceBarView>();
+            bar.percentBar = (RectTransform)bar.transform;
+            bar.gainAnimation.colorCurve = new Gradient();
+            bar.colorTargets = new UnityEngine.UI.Image[0];
+            bar.label = new GameObject("Label").AddComponent<ResourceLabelView>();
+            bar.label.label = bar.label.gameObject.AddComponent<TextMeshPro>();
+            bar.label.format = "{value}/{max} ({remaining} left)";
+            bar.label.addCommas = true;
+            bar.label.animationType = ResourceLabelView.AnimationType.Speed;
+            var gold = new Resource(500, 2000);
+            bar.SetResource(gold);
+            Assert.Equal(0.25f, bar.percent);
+            Assert.Equal("500/2000 (1500 left)", bar.label.label.text);
+
+            gold.Gain(1000);
+            RunFrames(15);
+            Assert.True(bar.label.isAnimating);
+            Assert.InRange(bar.percent, 0.26f, 0.74f);
+            RunFrames(60);
+            Assert.Equal(0.75f, bar.percent, 3);
+            Assert.False(bar.label.isAnimating);
+            Assert.Equal("1,500/2000 (500 left)", bar.label.label.text);
         }
 
         [Fact]
