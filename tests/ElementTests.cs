@@ -1,6 +1,6 @@
 /*
- * UI element jobs: a toggle group's navigation, wrapping and focus, and toggle buttons without
- * an animator.
+ * UI element jobs: a toggle group's navigation, wrapping and focus, and objects shown only in
+ * their input context.
  */
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -60,6 +60,33 @@ namespace Galnefen.Tests
             group.Focus();
             group.LoseFocus();
             Assert.Equal(1, lost);
+        }
+
+        [Fact]
+        public void ContextuallyActiveObjectsFollowTheInputInUse()
+        {
+            BootToMainMenu();
+            RunFrames(2);
+            // Built as a scene holds it: its fields are set before it wakes.
+            GameObject padHint = new GameObject("PadHint");
+            padHint.SetActive(false);
+            ContextuallyActive context = padHint.AddComponent<ContextuallyActive>();
+            context.inputContext = ContextuallyActive.InputContext.ControllerActive;
+            padHint.SetActive(true);
+            Assert.False(padHint.activeSelf);
+
+            Gamepad pad = InputSystem.AddDevice<Gamepad>();
+            InputSystem.Press(pad.buttonNorth);
+            RunFrames(2);
+            Assert.True(padHint.activeSelf);
+            InputSystem.Set(Mouse.current.position, new Vector2(5, 5));
+            RunFrames(2);
+            Assert.False(padHint.activeSelf);
+
+            context.inputConditions = ContextuallyActive.ConditionMode.Or;
+            context.inputContext |= ContextuallyActive.InputContext.MouseActive;
+            padHint.SetActive(true);
+            Assert.True(padHint.activeSelf);
         }
     }
 }

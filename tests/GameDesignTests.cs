@@ -107,6 +107,16 @@ namespace Galnefen.Tests
         }
 
         [Fact]
+        public void HashVectorsWithinAThousandthAreOneKey()
+        {
+            var cells = new Dictionary<HashVector, string> { [new HashVector(new Vector2(1.5f, 2f))] = "a" };
+            Assert.True(cells.ContainsKey(new HashVector(new Vector2(1.5004f, 2f))));
+            Assert.False(cells.ContainsKey(new HashVector(new Vector2(1.502f, 2f))));
+            Assert.False(cells.ContainsKey(new HashVector(new Vector2(1.5f, 2f), 10)));
+            Assert.True(new HashVector(new Vector2(1.5f, 2f)).Equals(new Vector2(1.5f, 2f)));
+        }
+
+        [Fact]
         public void AConcaveOutlineBecomesAMeshCoveringItsArea()
         {
             // An L of three unit squares.

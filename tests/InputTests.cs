@@ -91,6 +91,41 @@ namespace Galnefen.Tests
         }
 
         [Fact]
+        public void AFastDragIsAFlickAndASlowOneIsNot()
+        {
+            BootToMainMenu();
+            var flicks = new System.Collections.Generic.List<GalnefenInput.Flick>();
+            GalnefenInput.I.onFlick += flicks.Add;
+            Drag(Screen.width - 400, 60f);
+            Assert.Single(flicks);
+            Assert.Equal(Vector2.right, flicks[0].normalizedDir);
+            Assert.Equal(300f, flicks[0].magnitude, 1);
+            Drag(Screen.width - 400, 1f);
+            Assert.Single(flicks);
+        }
+
+        /// <summary>Drags the mouse 300 pixels to the right along the top edge, in steps of the given size.</summary>
+        void Drag(float fromX, float step)
+        {
+            Mouse mouse = Mouse.current;
+            var at = new Vector2(fromX, Screen.height - 2);
+            InputSystem.Set(mouse.position, at);
+            RunFrames(1);
+            InputSystem.Press(mouse.leftButton);
+            RunFrames(1);
+            for (float moved = 0; moved < 300f; moved += step)
+            {
+                at.x += step;
+                InputSystem.Set(mouse.position, at);
+                InputSystem.Set(mouse.delta, new Vector2(step, 0));
+                RunFrames(1);
+            }
+            InputSystem.Release(mouse.leftButton);
+            InputSystem.Set(mouse.delta, Vector2.zero);
+            RunFrames(3);
+        }
+
+        [Fact]
         public void PrimaryInputFollowsTheLastDeviceUsed()
         {
             BootToMainMenu();
