@@ -61,6 +61,7 @@ namespace Galnefen.Example
             ui.AddAction("Navigate").AddCompositeBinding("2DVector",
                 ("up", "<Keyboard>/upArrow", Schemes), ("down", "<Keyboard>/downArrow", Schemes),
                 ("left", "<Keyboard>/leftArrow", Schemes), ("right", "<Keyboard>/rightArrow", Schemes));
+            ui.AddAction("ScrollWheel").AddBinding("<Gamepad>/rightStick", Schemes);
             ui.AddAction("Click", InputActionType.Button).AddBinding("<Mouse>/leftButton", Schemes);
             ui.AddAction("RightClick", InputActionType.Button).AddBinding("<Mouse>/rightButton", Schemes);
             ui.AddAction("Drag", InputActionType.Button).AddBinding("<Mouse>/leftButton", Schemes);
@@ -318,8 +319,13 @@ namespace Galnefen.Example
             view.copyButton = Button("Copy", view.buttonGroup);
             view.quitButton = Button("Quit", view.buttonGroup);
             view.scrollRect = Child("Scroll", view.transform).AddComponent<ScrollRect>();
+            ((RectTransform)view.scrollRect.transform).sizeDelta = new Vector2(800, 600);
+            view.scrollRect.content = (RectTransform)Child("Content", view.scrollRect.transform).transform;
+            view.scrollRect.content.sizeDelta = new Vector2(800, 4000);
+            // A gamepad's right stick scrolls the long report.
+            view.scrollRect.gameObject.AddComponent<ControllerScroller>().sensitivityMultiplier = 20f;
             view.errorField = Label("Error", view.transform);
-            view.stackField = Label("Stack", view.transform);
+            view.stackField = Label("Stack", view.scrollRect.content);
             return view;
         }
 

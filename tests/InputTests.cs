@@ -4,6 +4,7 @@
  */
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Galnefen.Tests
@@ -153,6 +154,15 @@ namespace Galnefen.Tests
             RunFrames(3);
             ErrorDisplayView view = UnityEngine.Object.FindObjectOfType<ErrorDisplayView>();
             Assert.Contains("This is a test exception thrown from the menu!", view.stackField.text);
+
+            // A gamepad's right stick scrolls the report down from its top.
+            ScrollRect scroll = view.scrollRect;
+            Assert.Equal(1f, scroll.verticalNormalizedPosition);
+            Gamepad pad = InputSystem.AddDevice<Gamepad>();
+            InputSystem.Set(pad.rightStick, new Vector2(0, -1));
+            RunFrames(30);
+            Assert.InRange(scroll.verticalNormalizedPosition, 0.5f, 0.95f);
+            InputSystem.Set(pad.rightStick, Vector2.zero);
 
             Click("Email");
             Assert.StartsWith("mailto:", Application.lastOpenedURL);
