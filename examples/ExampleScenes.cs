@@ -202,6 +202,7 @@ namespace Galnefen.Example
         static void BuildMainMenu()
         {
             GameObject root = Child("MainMenu", null);
+            root.AddComponent<GalnefenCanvas>();
             MainMenuView view = root.AddComponent<MainMenuView>();
             view.buttonGroup = Group("Buttons", root.transform);
             view.continueButton = Button("Continue", view.buttonGroup);

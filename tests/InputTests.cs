@@ -73,7 +73,7 @@ namespace Galnefen.Tests
         [Fact]
         public void MouseClicksOutsideTheCanvasReachTheClickHandlers()
         {
-            BootToMainMenu();
+            MainMenuView menu = BootToMainMenu();
             GalnefenInput input = GalnefenInput.I;
             Mouse mouse = Mouse.current;
             Vector2? clicked = null, rightClicked = null;
@@ -86,9 +86,21 @@ namespace Galnefen.Tests
             InputSystem.Release(mouse.leftButton);
             InputSystem.Press(mouse.rightButton);
             RunFrames(2);
+            InputSystem.Release(mouse.rightButton);
             Assert.True(PlatformState.isUsingMouse);
             Assert.Equal(spot, clicked);
             Assert.Equal(spot, rightClicked);
+
+            // A click on the menu's canvas is the UI's, not the game's.
+            clicked = null;
+            InputSystem.Set(mouse.position, (Vector2)menu.continueButton.transform.position);
+            RunFrames(2);
+            Assert.True(GalnefenInput.IsOverlappingCanvas(menu.continueButton.transform.position));
+            InputSystem.Press(mouse.leftButton);
+            RunFrames(1);
+            InputSystem.Release(mouse.leftButton);
+            RunFrames(2);
+            Assert.Null(clicked);
         }
 
         [Fact]
@@ -131,6 +143,7 @@ namespace Galnefen.Tests
         {
             BootToMainMenu();
             Gamepad pad = InputSystem.AddDevice<Gamepad>();
+            Assert.Contains(pad, GalnefenInput.I.playerInput.devices);
             InputSystem.Press(pad.buttonSouth);
             RunFrames(2);
             Assert.True(PlatformState.isUsingGamepad);
@@ -143,6 +156,8 @@ namespace Galnefen.Tests
             Assert.False(PlatformState.isUsingGamepad);
             Assert.False(GalnefenToolbox.I.platform.isHidingCursor);
             Assert.True(Cursor.visible);
+            InputSystem.RemoveDevice(pad);
+            Assert.DoesNotContain(pad, GalnefenInput.I.playerInput.devices);
         }
 
         [Fact]

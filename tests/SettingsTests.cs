@@ -7,6 +7,7 @@ using System.IO;
 using Galnefen.Example;
 using Galnefen.SaveSystem;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Galnefen.Tests
@@ -70,6 +71,9 @@ namespace Galnefen.Tests
             Click("ApplyChanges");
             Assert.True(RunUntil(() => GalnefenCanvas.scaleFactor == 2f));
             Assert.Equal(2f, SavedSettings().graphics.uiScale);
+            // The main menu's canvas: 1080 lines high sits 0.25 of the way from 720 to 2160.
+            CanvasScaler menuScaler = Object.FindObjectOfType<MainMenuView>().GetComponent<CanvasScaler>();
+            Assert.Equal(2f * Mathf.Lerp(0.625f, 1.3f, 0.25f), menuScaler.scaleFactor, 3);
         }
 
         [Fact]
