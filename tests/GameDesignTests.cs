@@ -1,6 +1,6 @@
 /*
- * Game design and helper jobs: the deck, resources with their max behaviours and views, and
- * meshes built from outlines.
+ * Game design and helper jobs: the deck, resources with their max behaviours and views, meshes
+ * built from outlines, hash keys and 3D paths.
  */
 using System.Collections.Generic;
 using Galnefen.GameDesign.Resources;
@@ -114,6 +114,26 @@ namespace Galnefen.Tests
             Assert.False(cells.ContainsKey(new HashVector(new Vector2(1.502f, 2f))));
             Assert.False(cells.ContainsKey(new HashVector(new Vector2(1.5f, 2f), 10)));
             Assert.True(new HashVector(new Vector2(1.5f, 2f)).Equals(new Vector2(1.5f, 2f)));
+        }
+
+        [Fact]
+        public void PathsAreWalkedByLengthAndCurvesMeasured()
+        {
+            var path = new List<Vector3> { Vector3.zero, new Vector3(1, 0, 0), new Vector3(3, 0, 0) };
+            Assert.Equal(new Vector3(1.5f, 0, 0), VoHelp3D.LerpPath(path, 0.5f));
+            Assert.Equal(path[2], VoHelp3D.LerpPath(path, 1f));
+
+            // Large enough that the length is measured by splitting, not taken from the control points.
+            var curve = new List<Vector3> { Vector3.zero, new Vector3(0, 200, 0), new Vector3(200, 200, 0), new Vector3(200, 0, 0), new Vector3(200, -200, 0), new Vector3(400, -200, 0), new Vector3(400, 0, 0) };
+            List<Vector3> polyline = VoHelp3D.GetBezierPath(curve, 100);
+            Assert.Equal(201, polyline.Count);
+            Assert.Equal(curve[0], polyline[0]);
+            Assert.Equal(curve[3], polyline[100]);
+            Assert.Equal(curve[6], polyline[200]);
+            Assert.Equal(new Vector3(100, 150, 0), VoHelp3D.EvalBezier(0.5f, curve[0], curve[1], curve[2], curve[3]));
+            float walked = 0;
+            for (int i = 1; i < polyline.Count; i++) walked += (polyline[i] - polyline[i - 1]).magnitude;
+            Assert.InRange(VoHelp3D.GetBezierLength(curve.ToArray()), walked * 0.98f, walked * 1.02f);
         }
 
         [Fact]
