@@ -1,11 +1,13 @@
 /*
  * Game design and helper jobs: the deck, resources with their max behaviours and views, meshes
- * built from outlines, hash keys and 3D paths.
+ * built from outlines, hash keys, 3D paths, and the example game's spinning cube.
  */
 using System.Collections.Generic;
+using Galnefen.Examples;
 using Galnefen.GameDesign.Resources;
 using TMPro;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Galnefen.Tests
@@ -155,6 +157,30 @@ namespace Galnefen.Tests
             outline.RemoveRange(2, 4);
             Assert.False(generator.Generate());
             Assert.Null(generator.meshFilter.sharedMesh);
+        }
+
+        [Fact]
+        public void TheGameCubeSpinsOnRightClickAndStopsOnAction2()
+        {
+            BootToMainMenu();
+            Click("NewGame");
+            Assert.True(RunUntil(() => Object.FindObjectOfType<Rotato>() != null));
+            Transform cube = Object.FindObjectOfType<Rotato>().transform;
+            float Turn()
+            {
+                Vector3 up = cube.up;
+                RunFrames(1);
+                return Vector3.Dot(up, cube.up);
+            }
+            Assert.True(Turn() > 0.999f);
+            Mouse mouse = Mouse.current;
+            InputSystem.Set(mouse.position, new Vector2(Screen.width - 2, Screen.height - 2));
+            InputSystem.Press(mouse.rightButton);
+            RunFrames(1);
+            InputSystem.Release(mouse.rightButton);
+            Assert.True(Turn() < 0.99f);
+            Press("e");
+            Assert.True(Turn() > 0.999f);
         }
     }
 }
