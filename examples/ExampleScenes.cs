@@ -178,6 +178,8 @@ namespace Galnefen.Example
             group.gameObject.AddComponent<VoVerticalLayoutGroup>();
             PrefabPool pool = group.gameObject.AddComponent<PrefabPool>();
             pool.prefab = Child("Template", menu);
+            // Pivot at the top, as ScrollToSelected measures entries from their top edge.
+            pool.prefab.GetComponent<RectTransform>().pivot = new Vector2(0.5f, 1f);
             pool.prefab.SetActive(false);
             pool.prefab.AddComponent<ToggleButton>().group = group;
             Label("Label", pool.prefab.transform);
@@ -421,6 +423,9 @@ namespace Galnefen.Example
             scroll.viewport = Child("Viewport", scroll.transform).GetComponent<RectTransform>();
             choices.buttonGroup = Group("Content", scroll.viewport);
             scroll.content = choices.buttonGroup.GetComponent<RectTransform>();
+            // Room for three choices of 100 in a viewport that shows one and a half.
+            scroll.viewport.sizeDelta = new Vector2(400, 150);
+            scroll.content.sizeDelta = new Vector2(400, 300);
             choices.scrollHelper = scroll.gameObject.AddComponent<ScrollToSelected>();
             choices.buttonPool = Pool(choices.buttonGroup, choices.transform);
             dropdown.choiceView = choices;

@@ -122,5 +122,24 @@ namespace Galnefen.Tests
             Assert.True(RunUntil(() => Screen.width == 1280));
             Assert.Equal(1280, settings.graphics.resolutionX);
         }
+
+        [Fact]
+        public void ResolutionChoicesStackAndTheCurrentOneIsScrolledIntoView()
+        {
+            OpenSettings("graphics");
+            Click("ResolutionDropdown");
+            DropdownToggleButtonChoices choices = System.Array.Find(Object.FindObjectsOfType<DropdownToggleButtonChoices>(), c => c.gameObject.activeInHierarchy);
+            ToggleButton[] items = choices.buttonGroup.GetComponentsInChildren<ToggleButton>();
+            Assert.Equal(3, items.Length);
+            for (int i = 1; i < items.Length; i++)
+                Assert.True(items[i].transform.localPosition.y <= items[i - 1].transform.localPosition.y - ((RectTransform)items[i].transform).rect.height);
+            // 1920 x 1080, the current one, is last: the list is scrolled to its bottom.
+            ScrollRect scroll = choices.scrollHelper.GetComponent<ScrollRect>();
+            Assert.Equal(0f, scroll.verticalNormalizedPosition, 2);
+
+            Click("1280 x 720 (16:9)");
+            Click("ResolutionDropdown");
+            Assert.Equal(1f, scroll.verticalNormalizedPosition, 2);
+        }
     }
 }
