@@ -1,6 +1,6 @@
 /*
- * UI element jobs: a toggle group's navigation, wrapping and focus, and objects shown only in
- * their input context.
+ * UI element jobs: a toggle group's navigation, wrapping and focus, usable and unusable toggle
+ * buttons, and objects shown only in their input context.
  */
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -87,6 +87,29 @@ namespace Galnefen.Tests
             context.inputContext |= ContextuallyActive.InputContext.MouseActive;
             padHint.SetActive(true);
             Assert.True(padHint.activeSelf);
+        }
+
+        [Fact]
+        public void UnusableButtonsSwapTheirAnimatorLayerAndPlainOnesJustKeepTheFlag()
+        {
+            MainMenuView menu = BootToMainMenu();
+            menu.quitButton.isUsable = false;
+            Assert.False(menu.quitButton.isUsable);
+
+            // Built as a scene holds it: an animated button with its two layers.
+            GameObject go = new GameObject("Animated", typeof(RectTransform));
+            go.SetActive(false);
+            Animator animator = go.AddComponent<Animator>();
+            animator.layers.AddRange(new[] { "Default", "Cannot Use" });
+            ToggleButton button = go.AddComponent<ToggleButton>();
+            button.transition = UnityEngine.UI.Selectable.Transition.Animation;
+            go.SetActive(true);
+            button.isUsable = false;
+            Assert.Equal(0f, animator.GetLayerWeight(1));
+            Assert.Equal(1f, animator.GetLayerWeight(2));
+            button.isUsable = true;
+            Assert.Equal(1f, animator.GetLayerWeight(1));
+            Assert.Equal(0f, animator.GetLayerWeight(2));
         }
     }
 }
