@@ -320,21 +320,12 @@ namespace Galnefen
             }
         }
 
+        /// <summary>
+        /// A chosen index is stored as an int slider value is: plus intOffset, then marked dirty.
+        /// </summary>
         void OnDropdownChoice(int index)
         {
-            if (suppressEvents)
-            {
-                return;
-            }
-
-            int intValue = index + intOffset;
-            onChangeInt?.Invoke(optionKey, intValue);
-            saveState?.SetInt(optionKey, intValue);
-
-            if (saveState != null)
-            {
-                saveState.isDirty = true;
-            }
+            OnNewSliderValue(index);
         }
 
         List<ToggleButton> GetChildToggleButtons()
