@@ -36,8 +36,8 @@ namespace Galnefen.Tests
             Assert.True(RunUntil(() => settings.view.isClosed));
         }
 
-        [Fact]
-        public void PauseResumesAndGoesToTheMainMenuAfterTheDiscardPrompt()
+        /// <summary>Starts a new game and presses its Pause button, as a player does, until the pause menu is open.</summary>
+        PauseMenuController StartGameAndPause()
         {
             BootToMainMenu();
             Click("NewGame");
@@ -45,6 +45,13 @@ namespace Galnefen.Tests
             Click("Pause");
             PauseMenuController pause = Await(GalnefenToolbox.I.GetPauseMenu());
             Assert.True(RunUntil(() => pause.view.isOpen));
+            return pause;
+        }
+
+        [Fact]
+        public void PauseResumesAndGoesToTheMainMenuAfterTheDiscardPrompt()
+        {
+            PauseMenuController pause = StartGameAndPause();
             Assert.True(GalnefenToolbox.I.isPaused);
             Assert.Equal(0f, Time.timeScale);
             Click("Resume");
@@ -68,12 +75,7 @@ namespace Galnefen.Tests
         [Fact]
         public void CustomPauseButtonEndsThePauseWithItsRequestAfterThePrompt()
         {
-            BootToMainMenu();
-            Click("NewGame");
-            RunFrames(2);
-            Click("Pause");
-            PauseMenuController pause = Await(GalnefenToolbox.I.GetPauseMenu());
-            Assert.True(RunUntil(() => pause.view.isOpen));
+            PauseMenuController pause = StartGameAndPause();
             Click("Restart");
             AlertMenuController alert = Await(GalnefenToolbox.I.GetAlertMenu());
             Assert.True(RunUntil(() => alert.view.isOpen));
