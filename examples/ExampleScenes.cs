@@ -311,6 +311,8 @@ namespace Galnefen.Example
             ErrorDisplayController menu = Prefab<ErrorDisplayController>("ErrorMenu");
             menu.landscapeView = CreateErrorView("Landscape", menu.transform);
             menu.portraitView = CreateErrorView("Portrait", menu.transform);
+            // One view opens, as on a landscape screen; Update swaps them when the screen turns.
+            menu.portraitView.gameObject.SetActive(false);
             return menu;
         }
 
@@ -339,6 +341,8 @@ namespace Galnefen.Example
             ToggleButtonGroup tabs = Group("Tabs", view.transform);
             tabs.axis = ToggleButtonGroup.Axis.Horizontal;
             tabs.allowSwitchOff = false;
+            // The open category's header stays on while the menu is closed: a reopen resumes it.
+            tabs.onLoseFocusTurnOffAll = false;
             view.backButton = Button("Back", Group("BackGroup", view.transform));
             view.categoryViews = new List<SettingsCategoryView>();
 
@@ -366,7 +370,7 @@ namespace Galnefen.Example
                 .AddComponent<ExampleDropdownChoices>().choices = new[] { "Easy", "Normal", "Hard" };
 
             // The apply row joins whichever category is open.
-            view.applyOptionGroup = Option("Apply", graphics, SettingsOptionView.ControlType.Custom, null);
+            view.applyOptionGroup = Option("ApplyRow", graphics, SettingsOptionView.ControlType.Custom, null);
             view.applyOptionGroup.transform.SetParent(view.transform, false);
             view.applyChangesButton = Button("ApplyChanges", view.applyOptionGroup.group);
             view.cancelChangesButton = Button("CancelChanges", view.applyOptionGroup.group);

@@ -7,11 +7,12 @@
  *   save <name>      persists a new save with that name
  *   error            logs an exception, as a crash in game code would
  *   frames <n>       runs n frames
- *   show             prints the scene and the active buttons
+ *   show             prints the scene, the active buttons, and any opened URL and clipboard text
  */
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Galnefen;
 using Galnefen.Localization;
 using Galnefen.SaveSystem;
@@ -58,8 +59,9 @@ namespace Galnefen.Example
                         var key = arg.StartsWith("pad:")
                             ? (ButtonControl)InputControlPath.TryFindControl(Gamepad.current ?? InputSystem.AddDevice<Gamepad>(), "<Gamepad>/" + arg.Substring(4))
                             : (ButtonControl)InputControlPath.TryFindControl(keyboard, "<Keyboard>/" + arg);
+                        // Held for a few frames, as a real press lasts.
                         InputSystem.Press(key);
-                        RunFrames(1);
+                        RunFrames(5);
                         InputSystem.Release(key);
                         break;
                     case "save":
@@ -92,7 +94,12 @@ namespace Galnefen.Example
 
         public static void RunFrames(int count)
         {
-            for (int i = 0; i < count; i++) Engine.RunFrame();
+            for (int i = 0; i < count; i++)
+            {
+                Engine.RunFrame();
+                // Task.Delay counts real time: give its timers a moment to post back.
+                if (i % 10 == 9) Thread.Sleep(1);
+            }
         }
 
         /// <summary>Clicks the button as the engine's event system does: an exception from its handlers is logged.</summary>
@@ -125,6 +132,8 @@ namespace Galnefen.Example
             if (menu != null) Console.WriteLine("main menu, version " + menu.versionField.text);
             foreach (TextView view in Object.FindObjectsOfType<TextView>()) Console.WriteLine("text: " + view.text.text);
             Console.WriteLine("buttons: " + string.Join(", ", ActiveButtons().Select(LabelOf)));
+            if (Application.lastOpenedURL != null) Console.WriteLine("opened URL: " + Application.lastOpenedURL);
+            if (GUIUtility.systemCopyBuffer != "") Console.WriteLine("clipboard: " + GUIUtility.systemCopyBuffer);
         }
     }
 }

@@ -86,7 +86,6 @@ namespace Galnefen.Tests
             // Built as a scene holds them, with the fields the inspector fills.
             ResourceBarView bar = new GameObject("Bar", typeof(RectTransform)).AddComponent<ResourceBarView>();
             bar.percentBar = (RectTransform)bar.transform;
-            bar.gainAnimation.colorCurve = new Gradient();
             bar.colorTargets = new UnityEngine.UI.Image[0];
             bar.label = new GameObject("Label").AddComponent<ResourceLabelView>();
             bar.label.label = bar.label.gameObject.AddComponent<TextMeshPro>();

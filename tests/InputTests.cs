@@ -2,6 +2,7 @@
  * Input, platform and error screen jobs: action watchers, disable requests, waiting for input,
  * pointer clicks, the primary input switch, and the crash screen with its buttons.
  */
+using System;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -148,6 +149,8 @@ namespace Galnefen.Tests
             RunFrames(2);
             Assert.True(PlatformState.isUsingGamepad);
             Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+            Assert.True(GalnefenToolbox.I.platform.isHidingCursor);
+            Assert.False(Cursor.visible);
 
             InputSystem.Release(pad.buttonSouth);
             InputSystem.Set(Mouse.current.position, new Vector2(3, 3));
@@ -156,6 +159,7 @@ namespace Galnefen.Tests
             Assert.False(PlatformState.isUsingGamepad);
             Assert.False(GalnefenToolbox.I.platform.isHidingCursor);
             Assert.True(Cursor.visible);
+            Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
             InputSystem.RemoveDevice(pad);
             Assert.DoesNotContain(pad, GalnefenInput.I.playerInput.devices);
         }
@@ -164,6 +168,8 @@ namespace Galnefen.Tests
         public void AnExceptionBringsUpTheCrashScreenWhoseButtonsWork()
         {
             BootToMainMenu();
+            // Recorded into the report's logs: '&', '#' and '?' must not end the mail's body.
+            Debug.LogWarning("Inventory slot 17 & bag #2 overflowed?");
             Click("Debug");
             Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorDisplayController>() != null));
             RunFrames(3);
@@ -179,9 +185,17 @@ namespace Galnefen.Tests
             Assert.InRange(scroll.verticalNormalizedPosition, 0.5f, 0.95f);
             InputSystem.Set(pad.rightStick, Vector2.zero);
 
-            Click("Email");
+            // The keys reach the crash screen's buttons, not the main menu's behind it.
+            Press("downArrow");
+            Assert.True(view.buttonGroup.isFocused);
+            Assert.Same(view.emailButton, view.buttonGroup.selectedToggleButton);
+            Press("enter");
             Assert.StartsWith("mailto:", Application.lastOpenedURL);
-            Assert.Contains("test%20exception", Application.lastOpenedURL);
+            // Read as a mail handler reads it: the query ends at '#' and its fields are split at '&'.
+            string query = Application.lastOpenedURL.Split('#')[0].Split('?', 2)[1];
+            string body = Uri.UnescapeDataString(Array.Find(query.Split('&'), field => field.StartsWith("body=")).Substring(5));
+            Assert.Contains("Inventory slot 17 & bag #2 overflowed?", body);
+            Assert.Contains("---SYSTEM INFO---", body);
             Click("Copy");
             Assert.StartsWith(BuildData.I.buildVersion, GUIUtility.systemCopyBuffer);
             Assert.Contains("---STACK TRACE---", GUIUtility.systemCopyBuffer);

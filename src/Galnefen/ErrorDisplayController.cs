@@ -142,7 +142,7 @@ namespace Galnefen
 
         /// <summary>
         /// Builds a mailto link whose subject names the product and build version and whose body
-        /// asks what the player was doing, followed by the report. Each part is escaped for a URI.
+        /// asks what the player was doing, followed by the report. Each part is escaped as a URI data component, so '&', '#' and '?' in the report stay in the body.
         /// If one part throws, a note about the failure takes its place, so the system mail handler
         /// still gets a usable link.
         /// </summary>
@@ -153,14 +153,14 @@ namespace Galnefen
             builder.Append("?subject=");
             try
             {
-                builder.Append(Uri.EscapeUriString(Application.productName + " Crash (" + BuildData.I.buildVersion + ")"));
+                builder.Append(Uri.EscapeDataString(Application.productName + " Crash (" + BuildData.I.buildVersion + ")"));
             }
             catch (Exception e)
             {
                 Debug.LogWarning("Exception encountered while appending product name and build version to email subject on error display: " + e?.Message);
                 try
                 {
-                    builder.Append(Uri.EscapeUriString("Exception encountered while appending product name and build version to email subject on error display: " + e?.Message));
+                    builder.Append(Uri.EscapeDataString("Exception encountered while appending product name and build version to email subject on error display: " + e?.Message));
                 }
                 catch
                 {
@@ -171,15 +171,15 @@ namespace Galnefen
 
             try
             {
-                builder.Append(Uri.EscapeUriString("Please describe what you were doing when the crash occurred:\n\n\n\nDebug Output:\n"));
-                builder.Append(Uri.EscapeUriString(fullError));
+                builder.Append(Uri.EscapeDataString("Please describe what you were doing when the crash occurred:\n\n\n\nDebug Output:\n"));
+                builder.Append(Uri.EscapeDataString(fullError));
             }
             catch (Exception e)
             {
                 Debug.LogWarning("Exception encountered while appending stack trace to email body on error display: " + e?.Message);
                 try
                 {
-                    builder.Append(Uri.EscapeUriString("Exception encountered while appending stack trace to email body on error display: " + e?.Message));
+                    builder.Append(Uri.EscapeDataString("Exception encountered while appending stack trace to email body on error display: " + e?.Message));
                 }
                 catch
                 {

@@ -40,15 +40,15 @@ namespace Galnefen
         private void OnEnable()
         {
             PlatformState.StartListeners();
-            PlatformState.onChangeGamepad += OnChangeGamepad;
-            PlatformState.onChangeMouse += OnChangeMouse;
+            PlatformState.onChangePrimaryInput += OnChangeGamepad;
+            PlatformState.onChangePrimaryInput += OnChangeMouse;
         }
 
         private void OnDisable()
         {
             PlatformState.StopListeners();
-            PlatformState.onChangeGamepad -= OnChangeGamepad;
-            PlatformState.onChangeMouse -= OnChangeMouse;
+            PlatformState.onChangePrimaryInput -= OnChangeGamepad;
+            PlatformState.onChangePrimaryInput -= OnChangeMouse;
         }
 
         private void Update()

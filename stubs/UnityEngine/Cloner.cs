@@ -82,15 +82,23 @@ namespace UnityEngine
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true);
         }
 
-        /// <summary>As the engine's serializer does for a new component: a serialized field of a serializable class is never null.</summary>
-        internal static void FillSerializableFields(Component component)
+        /// <summary>
+        /// As the engine's serializer does for a new component: a serialized field of a serializable
+        /// class is never null, nor are such fields inside it, down to the serializer's depth limit.
+        /// </summary>
+        internal static void FillSerializableFields(object target, int depth = 0)
         {
-            for (Type t = component.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+            if (depth > 10) return;
+            for (Type t = target.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerialized(f) && f.GetValue(component) == null && f.FieldType.IsClass && f.FieldType != typeof(string)
+                    if (IsSerialized(f) && f.FieldType.IsClass && f.FieldType != typeof(string)
                         && !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType.IsDefined(typeof(SerializableAttribute), false)
                         && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
-                        f.SetValue(component, Activator.CreateInstance(f.FieldType));
+                    {
+                        object value = f.GetValue(target);
+                        if (value == null) f.SetValue(target, value = Activator.CreateInstance(f.FieldType));
+                        FillSerializableFields(value, depth + 1);
+                    }
         }
 
         static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth)

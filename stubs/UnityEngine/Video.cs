@@ -16,7 +16,9 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
         public event EventHandler loopPointReached;
-        public VideoClip clip { get; set; }
+        VideoClip assignedClip;
+        /// <summary>A newly assigned clip starts at its beginning.</summary>
+        public VideoClip clip { get { return assignedClip; } set { assignedClip = value; time = 0; } }
         public double time { get; set; }
         public bool isPlaying { get; private set; }
 
