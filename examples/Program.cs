@@ -3,7 +3,7 @@
  * the folder given as the first argument (or a temp folder), boots scene 0, runs frames until the
  * main menu shows, prints it, then reads commands from stdin until "exit" or a quit request:
  *   click <button>   clicks the active button with that name or label
- *   press <key>      presses and releases a keyboard key (enter, escape, upArrow, m...)
+ *   press <key>      holds a keyboard key for a few frames (enter, escape, upArrow, m...)
  *   save <name>      persists a new save with that name
  *   error            logs an exception, as a crash in game code would
  *   frames <n>       runs n frames
