@@ -33,7 +33,20 @@ namespace Galnefen.Tests
             SettingsMenuController settings = Await(GalnefenToolbox.I.GetSettingsMenu());
             Assert.True(RunUntil(() => settings.view.isOpen));
             Click("Back");
-            Assert.True(RunUntil(() => settings.view.isClosed));
+            Assert.True(RunUntil(() => settings.view.isClosed && !settings.view.isActiveAndEnabled));
+
+            // Reopened, it switches categories with one open and no focus conflict logged.
+            string error = null;
+            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Error) error = message; };
+            Application.logMessageReceived += onLog;
+            Click("Settings");
+            Assert.True(RunUntil(() => settings.view.isOpen));
+            Click("audio");
+            Assert.True(RunUntil(() => settings.view.currentCategory == "audio" && settings.view.currentCategoryView.isOpen));
+            RunFrames(10);
+            Application.logMessageReceived -= onLog;
+            Assert.Null(error);
+            Assert.Single(settings.view.categoryViews, category => category.isOpen);
         }
 
         /// <summary>Starts a new game and presses its Pause button, as a player does, until the pause menu is open.</summary>

@@ -77,28 +77,6 @@ namespace Galnefen.Tests
         }
 
         [Fact]
-        public void ReopenedSettingsSwitchCategoriesWithOneOpen()
-        {
-            BootToMainMenu();
-            Click("Settings");
-            SettingsMenuController menu = Await(GalnefenToolbox.I.GetSettingsMenu());
-            Assert.True(RunUntil(() => menu.view.isOpen));
-            Click("Back");
-            Assert.True(RunUntil(() => menu.view.isClosed && !menu.view.isActiveAndEnabled));
-            string error = null;
-            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Error) error = message; };
-            Application.logMessageReceived += onLog;
-            Click("Settings");
-            Assert.True(RunUntil(() => menu.view.isOpen));
-            Click("audio");
-            Assert.True(RunUntil(() => menu.view.currentCategory == "audio" && menu.view.currentCategoryView.isOpen));
-            RunFrames(10);
-            Application.logMessageReceived -= onLog;
-            Assert.Null(error);
-            Assert.Single(menu.view.categoryViews, category => category.isOpen);
-        }
-
-        [Fact]
         public void LeavingWithUnappliedChangesPromptsAndDefaultsRestore()
         {
             OpenSettings("game");
