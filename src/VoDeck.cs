@@ -103,7 +103,7 @@ public class VoDeck<T>
     {
       // Swaps each slot, from last to first, with a random slot at or before it, then restarts at
       // the first card.
-      int k = (int)Mathf.Floor(Random.value * (n + 1));
+      int k = Random.Range(0, n + 1);
       T tmp = deck[n];
       T tmp2 = deck[k];
       deck[n] = tmp2;

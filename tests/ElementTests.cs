@@ -46,6 +46,24 @@ namespace Galnefen.Tests
             Assert.Equal(0, group.selectedIndex);
             Hold("downArrow", 200);
             Assert.Equal(last, group.selectedIndex);
+
+            // Across the column, a linked group that is inactive and links nowhere keeps the focus here.
+            GameObject side = new GameObject("Side");
+            side.SetActive(false);
+            group.groupNavigation.selectOnRight = side.AddComponent<ToggleButtonGroup>();
+            Hold("rightArrow", 1);
+            Assert.Empty(exceptions);
+            Assert.True(group.isFocused);
+        }
+
+        [Fact]
+        public void AGroupPendingAtANegativePriorityIsStillFound()
+        {
+            BootToMainMenu();
+            ToggleButtonGroup group = new GameObject("Hud").AddComponent<ToggleButtonGroup>();
+            group.navScheme = "Hud";
+            ToggleButtonGroup.RegisterPendingFocus(group, -5);
+            Assert.Same(group, ToggleButtonGroup.GetPendingFocusGroup("Hud"));
         }
 
         [Fact]

@@ -78,6 +78,9 @@ namespace Galnefen.Tests
             health.LoseMax(2, ResourceMaxBehaviour.FillToMax);
             Assert.Equal(6, health.amount);
             Assert.True(health.isAtMax);
+            // A max of -1 removes the limit and keeps the amount.
+            health.SetMax(-1);
+            Assert.Equal(6, health.amount);
         }
 
         [Fact]
@@ -105,6 +108,39 @@ namespace Galnefen.Tests
             Assert.Equal(0.75f, bar.percent, 3);
             Assert.False(bar.label.isAnimating);
             Assert.Equal("1,500/2000 (500 left)", bar.label.label.text);
+
+            // Cleared halfway through a count-up, the label stops counting.
+            gold.Gain(400);
+            RunFrames(5);
+            Assert.True(bar.label.isAnimating);
+            bar.ClearResource();
+            RunFrames(30);
+            Assert.False(bar.label.isAnimating);
+            Assert.Empty(exceptions);
+
+            // Given a resource while disabled, the bar listens once it is enabled, and not after it is disabled again.
+            bar.gameObject.SetActive(false);
+            bar.SetResource(gold);
+            bar.gameObject.SetActive(true);
+            bar.gameObject.SetActive(false);
+            gold.Lose(100);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void AnAutoActivatedLabelHidesAtZeroAndShowsAgain()
+        {
+            var ammo = new Resource(2);
+            ResourceLabelView counter = new GameObject("Ammo").AddComponent<ResourceLabelView>();
+            counter.label = counter.gameObject.AddComponent<TextMeshPro>();
+            counter.format = "{value}";
+            counter.autoActivate = true;
+            counter.SetResource(ammo);
+            ammo.Lose(2);
+            Assert.False(counter.gameObject.activeSelf);
+            ammo.Gain(3);
+            Assert.True(counter.gameObject.activeSelf);
+            Assert.Equal("3", counter.label.text);
         }
 
         [Fact]
@@ -115,6 +151,12 @@ namespace Galnefen.Tests
             Assert.False(cells.ContainsKey(new HashVector(new Vector2(1.502f, 2f))));
             Assert.False(cells.ContainsKey(new HashVector(new Vector2(1.5f, 2f), 10)));
             Assert.True(new HashVector(new Vector2(1.5f, 2f)).Equals(new Vector2(1.5f, 2f)));
+            // Every cell of a 500 by 500 grid is its own key, even where two cells' hash codes collide.
+            var grid = new HashSet<HashVector>();
+            for (int x = 0; x < 500; x++)
+                for (int y = 0; y < 500; y++)
+                    grid.Add(new HashVector(new Vector2(x, y)));
+            Assert.Equal(250000, grid.Count);
         }
 
         [Fact]

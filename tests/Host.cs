@@ -3,6 +3,7 @@
  * as the example host does, and drives it by clicking buttons, pressing keys and running frames.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Galnefen.Example;
 using UnityEngine;
@@ -17,6 +18,8 @@ namespace Galnefen.Tests
     {
         protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "galnefen-tests-" + Guid.NewGuid().ToString("N"));
         protected Keyboard keyboard;
+        /// <summary>Exceptions the engine logged during the test, as it does for one thrown in a message, coroutine or continuation, and logged errors.</summary>
+        protected readonly List<string> exceptions = new List<string>(), errors = new List<string>();
 
         protected HostTest()
         {
@@ -25,10 +28,18 @@ namespace Galnefen.Tests
             Application.persistentDataPath = dataPath;
             keyboard = InputSystem.AddDevice<Keyboard>();
             InputSystem.AddDevice<Mouse>();
+            Application.logMessageReceived += RecordLog;
+        }
+
+        void RecordLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception) exceptions.Add(message);
+            if (type == LogType.Error) errors.Add(message);
         }
 
         public void Dispose()
         {
+            Application.logMessageReceived -= RecordLog;
             Engine.Reset();
             try { Directory.Delete(dataPath, true); } catch (IOException) { }
         }

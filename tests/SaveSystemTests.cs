@@ -90,6 +90,25 @@ namespace Galnefen.Tests
         }
 
         [Fact]
+        public void ASaveMenuThatFailsToListGivesInputBackAndOpensNextTime()
+        {
+            VoSave old = Persist("Old");
+            Persist("New");
+            string oldFile = Path.Combine(dataPath, "Saves", old.metadata.saveId + ".json");
+            File.WriteAllText(oldFile, "{ \"metadata\": null }");
+            BootToMainMenu();
+            SaveMenuController menu = UnityEngine.Object.FindObjectOfType<Example.ExampleMainMenuController>().saveMenu;
+            var failed = menu.LoadSave<VoSave>();
+            Assert.True(RunUntil(() => failed.IsCompleted));
+            Assert.True(failed.IsFaulted);
+            Assert.False(GalnefenInput.I.isDisabled);
+
+            File.Delete(oldFile);
+            menu.LoadSave<VoSave>();
+            Assert.True(RunUntil(() => Example.Program.FindButton("New") != null));
+        }
+
+        [Fact]
         public void SaveMenuDeletesOnlyAfterAConfirmAndLoadsTheChosenSave()
         {
             Persist("Keep");

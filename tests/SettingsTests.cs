@@ -74,6 +74,20 @@ namespace Galnefen.Tests
             // The main menu's canvas: 1080 lines high sits 0.25 of the way from 720 to 2160.
             CanvasScaler menuScaler = Object.FindObjectOfType<MainMenuView>().GetComponent<CanvasScaler>();
             Assert.Equal(2f * Mathf.Lerp(0.625f, 1.3f, 0.25f), menuScaler.scaleFactor, 3);
+
+            // Fewer decimals keep the chosen value, cut to the new step.
+            scale.value = 1.25f;
+            scale.decimalPlaces = 1;
+            Assert.Equal(1.2f, scale.value);
+        }
+
+        [Fact]
+        public void AnOptionGivenNoStateAndAKeyNamingNoFieldOnlyLog()
+        {
+            OpenSettings("game");
+            SettingsOptionView difficulty = Example.Program.FindButton("Difficulty").GetComponent<SettingsOptionView>();
+            Assert.Null(Record.Exception(() => difficulty.SetState(null)));
+            Assert.Equal(0, settings.game.GetInt("speed"));
         }
 
         [Fact]

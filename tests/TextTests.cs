@@ -28,6 +28,22 @@ namespace Galnefen.Tests
         }
 
         [Fact]
+        public void ATextViewWithNoTextControllerLeavesItsText()
+        {
+            // A scene played without the toolbox: no text controller, even a frame later.
+            RunFrames(1);
+            GameObject go = new GameObject("Title");
+            go.SetActive(false);
+            TMPro.TMP_Text text = go.AddComponent<TMPro.TextMeshPro>();
+            text.text = "Title";
+            go.AddComponent<TextView>().baseString = "menu.title";
+            go.SetActive(true);
+            RunFrames(3);
+            Assert.Empty(exceptions);
+            Assert.Equal("Title", text.text);
+        }
+
+        [Fact]
         public void KeysWithoutASpriteShowTheirNamesAndCompositesShowEveryPart()
         {
             BootToMainMenu();

@@ -32,6 +32,13 @@ namespace Galnefen.Tests
             Assert.Equal(1f, settings.audio.masterLevel);
             // The toolbox and its managers survive the scene changes.
             Assert.True(toolbox.input.gameObject.activeInHierarchy);
+
+            // A second input manager removes only itself.
+            new GameObject("Input").AddComponent<GalnefenInput>();
+            RunFrames(2);
+            Assert.Empty(exceptions);
+            Assert.Same(toolbox.input, GalnefenInput.I);
+            Assert.True(UnityEngine.InputSystem.EnhancedTouch.EnhancedTouchSupport.enabled);
         }
     }
 }

@@ -56,6 +56,10 @@ namespace Galnefen.Tests
             Assert.True(Time.time - start < 5f);
             Assert.Equal(2, completions);
             Assert.False(video.videoPlayer.isPlaying);
+
+            // With no entry fitting the camera there is no clip, and so no length.
+            video.videos.RemoveAt(1);
+            Assert.Equal(0f, video.GetVideoLength());
         }
 
     }

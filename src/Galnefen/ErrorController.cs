@@ -200,6 +200,8 @@ namespace Galnefen
                     // Still continue, the input system is probably already broken
                 }
 
+                // Without a prefab there is no screen to show.
+                if (loadingErrorMenu?.Result == null) return;
                 var errorDisplay = Instantiate(loadingErrorMenu.Result);
                 
                 if (errorDisplay == null)

@@ -669,9 +669,11 @@ namespace Galnefen {
 
         /// <summary>
         /// Touch processing stops first because it releases a watch request on the drag watcher,
-        /// which needs the table that StopActionProcessor sets to null.
+        /// which needs the table that StopActionProcessor sets to null. A duplicate that Awake
+        /// destroyed set nothing up, so it stops nothing.
         /// </summary>
         private void OnDestroy() {
+            if (GalnefenInput.I != this) return;
             StopTouchProcessor();
             StopActionProcessor();
         }
@@ -1253,8 +1255,9 @@ namespace Galnefen {
                         }
                     }
                 } else {
-                    // After one frame of Up, Off is queued so the next Update returns to rest.
-                    if (actionState == ActionState.Up) {
+                    // After one frame of Up, Off is queued so the next Update returns to rest,
+                    // unless a new press is already queued behind the Up.
+                    if (actionState == ActionState.Up && pendingStates.Count == 0) {
                         pendingStates.Add( ActionState.Off );
                     }
                 }

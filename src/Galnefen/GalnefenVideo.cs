@@ -129,11 +129,12 @@ namespace Galnefen
 
         /// <summary>
         /// Runs the same selection again, so the length is that of the clip Play would choose for
-        /// the camera right now.
+        /// the camera right now, or 0 when no clip fits.
         /// </summary>
         public float GetVideoLength()
         {
-            var length = GetVideoClip().length;
+            var clip = GetVideoClip();
+            var length = clip != null ? clip.length : 0;
             return (float)length;
         }
     }

@@ -26,26 +26,26 @@ namespace Galnefen {
 		}
 		
 		/// <summary>
-		/// Equality compares only hash codes, so two keys with different hashScale values match
-		/// whenever their hashes match.
+		/// Equality compares the rounded coordinates, each key rounded with its own hashScale, so
+		/// two keys with different hashScale values match whenever their rounded coordinates match.
 		/// </summary>
 		public static bool operator == (HashVector a, HashVector b) {
-			return a.GetHashCode() == b.GetHashCode();
+			return GetKey(a.vector, a.hashScale).Equals(GetKey(b.vector, b.hashScale));
 		}
 		
 		public static bool operator != (HashVector a, HashVector b) {
-			return a.GetHashCode() != b.GetHashCode();
+			return !(a == b);
 		}
 
 		public override bool Equals (object obj) {
 			if (obj == null) return false;
 			if (obj is HashVector) {
 				HashVector hashVector = (HashVector) obj;
-				return GetHashCode() == hashVector.GetHashCode();
+				return this == hashVector;
 			}
 			else if (obj is Vector2) {
 				Vector2 vector = (Vector2) obj;
-				return GetHashCode() == GetHashCode(vector, this.hashScale);
+				return GetKey(this.vector, this.hashScale).Equals(GetKey(vector, this.hashScale));
 			}
 			return false;
 		}
@@ -55,9 +55,13 @@ namespace Galnefen {
 		}
 
 		public static int GetHashCode (Vector2 position, float hashScale = 1) {
+			return GetKey(position, hashScale).GetHashCode();
+		}
+
+		static Tuple<int, int> GetKey (Vector2 position, float hashScale) {
 			// Example: with hashScale 1, (0.0004, 0) and (0, 0) both round to (0, 0), so they hash
 			// and compare equal.
-			return new Tuple<int, int>(Mathf.RoundToInt(position.x * 1000 * hashScale) + 1073741823, Mathf.RoundToInt(position.y * 1000 * hashScale) + 1073741823).GetHashCode();
+			return new Tuple<int, int>(Mathf.RoundToInt(position.x * 1000 * hashScale) + 1073741823, Mathf.RoundToInt(position.y * 1000 * hashScale) + 1073741823);
 		}
 	}
 }

@@ -64,8 +64,10 @@ public static class PlatformState {
         PollDisplay();
 
         // Recomputed every frame, so the screen never sleeps while a gamepad is primary, and the
-        // system setting comes back on the next Update after switching away.
-        Screen.sleepTimeout = isUsingGamepad ? SleepTimeout.NeverSleep : SleepTimeout.SystemSetting;
+        // system setting comes back on the next Update after switching away; only while the
+        // controller's controllersDisableSleep is on.
+        if (PlatformController.I == null || PlatformController.I.controllersDisableSleep)
+            Screen.sleepTimeout = isUsingGamepad ? SleepTimeout.NeverSleep : SleepTimeout.SystemSetting;
     }
     # endregion
         

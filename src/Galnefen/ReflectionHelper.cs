@@ -1,6 +1,7 @@
 /*
  * Reads and writes public fields of any object by name through reflection. The typed getters cast
- * what GetValue returns. The value-type getters unbox, so they need the field's exact type.
+ * what GetValue returns. The value-type getters unbox, so they need the field's exact type; a
+ * missing field is logged and gives null or the type's default.
  * GetObject uses as and yields null when the type does not match. GetValue follows dotted keys by
  * recursing through DoesKeyReferenceChild. SetValue does not follow dotted keys, and it logs any
  * failure instead of throwing.
@@ -39,12 +40,12 @@ namespace Galnefen
         public static int GetInt(object obj, string key)
         {
             // Unboxing needs an exact match: an int field works, but a float or long field throws
-            // InvalidCastException.
-            return (int)GetValue(obj, key);
+            // InvalidCastException. A missing field gives the default.
+            return (int)(GetValue(obj, key) ?? default(int));
         }
         public static bool GetBool(object obj, string key)
         {
-            return (bool)GetValue(obj, key);
+            return (bool)(GetValue(obj, key) ?? default(bool));
         }
         public static string GetString(object obj, string key)
         {
@@ -52,7 +53,7 @@ namespace Galnefen
         }
         public static float GetFloat(object obj, string key)
         {
-            return (float)GetValue(obj, key);
+            return (float)(GetValue(obj, key) ?? default(float));
         }
         public static T GetObject<T>(object obj, string key) where T : class
         {
@@ -83,13 +84,15 @@ namespace Galnefen
             //check for subkey
             if (DoesKeyReferenceChild(obj, key, out object subObj, out string subKey))
             {
-                return GetValue(subObj, subKey);
+                // A first part naming no field, or holding null, gives null as well.
+                return subObj != null ? GetValue(subObj, subKey) : null;
             }
             Type type = obj.GetType();
             var field = type.GetField(key);
             if (field == null)
             {
                 Debug.LogError("Cannot find key '" + key + "' in " + type.Name);
+                return null;
             }
             return field.GetValue(obj);
         }
@@ -122,10 +125,10 @@ namespace Galnefen
 
         public static T GetCopy<T>(T source) where T : new()
         {
-            // Fields are taken from source's runtime type, and only public ones are included. The
-            // copy is shallow: reference-type fields in the copy point to the same objects as in
-            // source.
-            Type type = source.GetType();
+            // Fields are taken from T, not from source's runtime type, so a subclass instance
+            // copies into a T; only public ones are included. The copy is shallow: reference-type
+            // fields in the copy point to the same objects as in source.
+            Type type = typeof(T);
             T copy = new T();
             foreach (FieldInfo field in type.GetFields())
             {

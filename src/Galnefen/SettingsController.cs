@@ -102,7 +102,7 @@ namespace Galnefen
             }
             // Unsubscribes from the registered menu rather than the argument, then raises
             // onDismissMenu with the argument.
-            this.menu.onSettingsChanged -= OnSettingsChanged;
+            if (this.menu != null) this.menu.onSettingsChanged -= OnSettingsChanged;
             this.menu = null;
             onDismissMenu?.Invoke(menu);
         }

@@ -346,6 +346,7 @@ namespace Galnefen
             if (saveState == null)
             {
                 Debug.LogError($"{name}: Trying to update save value, but we have not been assigned a dictionary.");
+                return;
             }
 
             suppressEvents = true;

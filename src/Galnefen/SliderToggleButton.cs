@@ -77,13 +77,21 @@ namespace Galnefen
             }
         }
 
+        /// <summary>
+        /// In Floats mode the slider number is rescaled to the new step, so the chosen value stays,
+        /// cut to the new number of decimals; no onNewValue is raised.
+        /// </summary>
         public int decimalPlaces
         {
             get => _decimalPlaces;
             set
             {
+                float oldValue = this.value;
                 _decimalPlaces = value;
                 UpdateSlider();
+                // The value setter's UpdateSlider clears the flag again.
+                suppressEvents = true;
+                this.value = oldValue;
             }
         }
 

@@ -74,10 +74,11 @@ public class TextController : AddressableMonoBehaviour {
     public string ProcessString(string rawString) {
         string result = rawString;
         // Replacements run in array order on the output of the earlier ones, so a replacement
-        // value that contains a later key gets expanded as well.
+        // value that contains a later key gets expanded as well. A row with no key is skipped.
         foreach(StringReplacementData data in replacementData)
             foreach(StringReplacement replacement in data.replacements)
-                result = result.Replace(replacement.key, replacement.replacement);
+                if(!string.IsNullOrEmpty(replacement.key))
+                    result = result.Replace(replacement.key, replacement.replacement);
             
         if(processControllerGlyphs)
             result = ProcessControllerGlyphs(result);

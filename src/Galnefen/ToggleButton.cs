@@ -89,7 +89,10 @@ namespace Galnefen
 				{
 					animator = GetComponent<Animator>();
 					if (animator == null)
+					{
 						Debug.LogError(name + " is set to use an animator, but none is present!", this);
+						return;
+					}
 
 					defaultLayerIndex = animator.GetLayerIndex(DEFAULT_LAYER_NAME);
 					cannotUseLayerIndex = animator.GetLayerIndex(CANNOT_USE_LAYER_NAME);

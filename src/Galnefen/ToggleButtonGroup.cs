@@ -679,11 +679,14 @@ namespace Galnefen {
 		}
 	
 		/// <summary>
-		/// If the target still has no options after a rebuild, the move is dropped and this group
-		/// keeps focus; otherwise focus is released here before the target is entered from
-		/// direction.
+		/// If there is no target, or it still has no options after a rebuild, the move is dropped
+		/// and this group keeps focus; otherwise focus is released here before the target is
+		/// entered from direction.
 		/// </summary>
 		protected void NavigateToGroup(ToggleButtonGroup toggleButtonGroup, MoveDirection direction) {
+			if (toggleButtonGroup == null) {
+				return;
+			}
 			if (!toggleButtonGroup.anyOptionsAvailable) {
 				toggleButtonGroup.BuildSortedToggleList();
 				if (!toggleButtonGroup.anyOptionsAvailable) {
@@ -920,14 +923,16 @@ namespace Galnefen {
 		}
 	
 		/// <summary>
-		/// Single throws when the group is absent or registered under more than one priority; the
-		/// empty catch then leaves the dictionary unchanged.
+		/// Removes the group under every priority it holds; an absent group leaves the dictionary
+		/// unchanged.
 		/// </summary>
 		public static void UnregisterPendingFocus(ToggleButtonGroup group) {
 			try {
 				group.Log("ToggleButtonGroup: " + group.name + " unregistering pending focus");
 				var pendingFocusGroupsDict = GetPendingFocusDictionary(group.navScheme);
-				pendingFocusGroupsDict.Remove(pendingFocusGroupsDict.Single(x => x.Value == group).Key);
+				foreach (int key in pendingFocusGroupsDict.Where(x => x.Value == group).Select(x => x.Key).ToList()) {
+					pendingFocusGroupsDict.Remove(key);
+				}
 			}
 			catch { }
 		}
@@ -937,9 +942,9 @@ namespace Galnefen {
 		}
 	
 		/// <summary>
-		/// Picks the largest priority key above -1: keys 0 and 5 give the group at 5, but with the
-		/// minimum priority set to 10 the result is null. An entry whose group compares equal to
-		/// null, as a destroyed Unity object does, is removed and the search runs again.
+		/// Picks the largest priority key, negative ones included: keys 0 and 5 give the group at 5,
+		/// but with the minimum priority set to 10 the result is null. An entry whose group compares
+		/// equal to null, as a destroyed Unity object does, is removed and the search runs again.
 		/// </summary>
 		public static ToggleButtonGroup GetPendingFocusGroup(string navScheme = "Default") {
 			var pendingFocusGroupsDict = GetPendingFocusDictionary(navScheme);
@@ -949,9 +954,9 @@ namespace Galnefen {
 				return null;
 			}
 
-			KeyValuePair<int, ToggleButtonGroup> highestPriorityGroup = new KeyValuePair<int, ToggleButtonGroup>(-1, null);
+			KeyValuePair<int, ToggleButtonGroup> highestPriorityGroup = new KeyValuePair<int, ToggleButtonGroup>(Int32.MinValue, null);
 			foreach (var kvp in pendingFocusGroupsDict) {
-				if (kvp.Key > highestPriorityGroup.Key) {
+				if (kvp.Key >= highestPriorityGroup.Key) {
 					highestPriorityGroup = kvp;
 				}
 			}

@@ -2,7 +2,8 @@
  * Stand-in for the Unity engine (not the engine itself): the player loop. The host drives it: it
  * registers scenes and assets, chooses the data folder and runs frames. Each frame loads a pending
  * scene, applies input, calls Start, Update, resumes coroutines, runs async continuations posted to the main
- * thread, calls LateUpdate, and destroys what was destroyed during the frame.
+ * thread, calls LateUpdate, and destroys what was destroyed during the frame. What the host destroyed
+ * between frames, as in an Awake it caused, goes before the next frame's Start and Update.
  */
 using System;
 using System.Collections.Concurrent;
@@ -51,6 +52,7 @@ namespace UnityEngine
         {
             SynchronizationContext.SetSynchronizationContext(context);
             Application.isPlaying = true;
+            DestroyDue();
             Time.Advance(dt);
             if (pendingScene != null)
             {
@@ -71,6 +73,11 @@ namespace UnityEngine
             context.Pump();
             foreach (Behaviour b in LiveBehaviours()) if (b.started && b.isActiveAndEnabled) InvokeMessage(b, "LateUpdate");
             foreach (Coroutine co in running.ToArray()) co.Resume(true);
+            DestroyDue();
+        }
+
+        static void DestroyDue()
+        {
             foreach (var pending in pendingDestroys.ToArray())
             {
                 if (pending.time > Time.time) continue;

@@ -133,6 +133,8 @@ namespace Galnefen.Localization
 						return;
 					}
 					// End Polyfill
+					// Still no controller a frame later: the text is left as it was.
+					if (TextController.I == null) return;
 				}
 
 				text.text = TextController.I.ProcessString(localizedText);

@@ -56,9 +56,10 @@ namespace Galnefen.SaveSystem {
 				dateText.gameObject.SetActive(false);
 			}
 			// Blanks the title so the previous save's name is not shown while the new name is
-			// awaited.
+			// awaited; a name that arrives after another save was set is dropped.
 			titleText.text = "";
-			titleText.text = await SaveMenuView.FormatSaveName(save);
+			string title = await SaveMenuView.FormatSaveName(save);
+			if (this.save == save) titleText.text = title;
 		}
 
 		public void Clear () {

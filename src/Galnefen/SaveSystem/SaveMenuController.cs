@@ -29,12 +29,16 @@ namespace Galnefen.SaveSystem {
 		//
 		public async Task<T> LoadSave <T>() where T : VoSave, new() {
 			// Concurrent callers share one pending task. The field is cleared only after the task
-			// finishes, so the next call opens the menu again.
+			// finishes or fails, so the next call opens the menu again.
 			if (selectSaveTask == null) {
 				this.selectSaveTask = OpenMenuAndWaitForUserToSelectSave <T>();
-				VoSave save = await selectSaveTask;
-				this.selectSaveTask = null;
-				return (T) save;
+				try {
+					VoSave save = await selectSaveTask;
+					return (T) save;
+				}
+				finally {
+					this.selectSaveTask = null;
+				}
 			}
 			else {
 				return (T) await selectSaveTask;
@@ -61,12 +65,19 @@ namespace Galnefen.SaveSystem {
 			DisableUI();
 			this.lastSelectedSave = null;
 			// Get loaded saves and sort them by datetime
-			List<T> saves = await VoSaveSystem.I.GetAllLocalSaves<T>(saveLocation);
-			saves.Sort((T a, T b) => {
-				// Sorts in descending numericDatetime, so 9 comes before 5.
-				return a.metadata.numericDatetime > b.metadata.numericDatetime ? -1 : a.metadata.numericDatetime < b.metadata.numericDatetime ? 1 : 0 ;
-			});
-			view.SetSaves(saves);
+			try {
+				List<T> saves = await VoSaveSystem.I.GetAllLocalSaves<T>(saveLocation);
+				saves.Sort((T a, T b) => {
+					// Sorts in descending numericDatetime, so 9 comes before 5.
+					return a.metadata.numericDatetime > b.metadata.numericDatetime ? -1 : a.metadata.numericDatetime < b.metadata.numericDatetime ? 1 : 0 ;
+				});
+				view.SetSaves(saves);
+			}
+			catch {
+				// A failed listing gives input back before the failure reaches LoadSave's caller.
+				EnableUI();
+				throw;
+			}
 			// Open save menu
 			await view.Open();
 			EnableUI();

@@ -58,9 +58,11 @@ namespace Galnefen.SaveSystem {
 			else {
 				dateText.gameObject.SetActive(false);
 			}
-			// Clears a pooled panel's old title while the new name is awaited.
+			// Clears a pooled panel's old title while the new name is awaited; a name that arrives
+			// after the panel was given another save is dropped.
 			titleText.text = "";
-			titleText.text = await SaveMenuView.FormatSaveName(save);
+			string title = await SaveMenuView.FormatSaveName(save);
+			if (this.save == save) titleText.text = title;
 		}
 		//
 		// Events

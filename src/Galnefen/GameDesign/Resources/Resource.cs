@@ -196,7 +196,7 @@ namespace Galnefen.GameDesign.Resources
 			{
 				case ResourceMaxBehaviour.NoChange:
 					// Do nothing unless we need to clamp current amount down to a newMax smaller than the current amount
-					if (amount > max && !canGoPastMax)
+					if (hasMax && amount > max && !canGoPastMax)
 					{
 						SetAmount(max);
 					}
@@ -212,7 +212,7 @@ namespace Galnefen.GameDesign.Resources
 					{
 						Gain(changeAmount);
 					}
-					else if (amount > max && !canGoPastMax)
+					else if (hasMax && amount > max && !canGoPastMax)
 					{
 						SetAmount(max);
 					}
@@ -232,8 +232,8 @@ namespace Galnefen.GameDesign.Resources
 		public void FillToMax()
 		{
 			// An amount above max is kept when going past max is allowed; otherwise it is set to
-			// max, which can lower it.
-			if (canGoPastMax && amount > max) { return; }
+			// max, which can lower it. Without a max there is nothing to fill to.
+			if (!hasMax || (canGoPastMax && amount > max)) { return; }
 
 			SetAmount(max);
 		}

@@ -150,7 +150,8 @@ namespace Galnefen.GameDesign.Resources
 				StopListening(); 
 			}
 			this.resource = resource;
-			StartListening();
+			// A disabled view starts listening in OnEnable instead.
+			if (isActiveAndEnabled) StartListening();
 
 			UpdateInstant();
 

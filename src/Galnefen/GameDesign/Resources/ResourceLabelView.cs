@@ -137,9 +137,11 @@ namespace Galnefen.GameDesign.Resources
             }
 
             // Coroutines can't be started on an inactive object, and OnEnable redraws the value
-            // later anyway.
+            // later anyway. A label that hid itself shows itself again once the amount is above
+            // zero.
             if (!gameObject.activeInHierarchy)
             {
+                if (autoActivate && resource.amount > 0) gameObject.SetActive(true);
                 return;
             }
 
@@ -283,12 +285,16 @@ namespace Galnefen.GameDesign.Resources
             this.resource = resource;
             ShowValue(resource.amount);
             lastUpdatedValue = resource.amount;
-            StartListening();
+            // A disabled view without autoActivate starts listening in OnEnable instead.
+            if (autoActivate || isActiveAndEnabled) StartListening();
         }
 
         public override void ClearResource()
         {
             StopListening();
+            // Ends a running count-up, which would otherwise go on reading the cleared resource.
+            animId++;
+            isAnimating = false;
             resource = null;
         }
 
