@@ -45,7 +45,7 @@ namespace Galnefen {
 			}
 			else if (obj is Vector2) {
 				Vector2 vector = (Vector2) obj;
-				return GetKey(this.vector, this.hashScale).Equals(GetKey(vector, this.hashScale));
+				return this == new HashVector(vector, this.hashScale);
 			}
 			return false;
 		}
