@@ -20,7 +20,6 @@ using UnityEngine.InputSystem.EnhancedTouch;
 using UnityEngine.InputSystem.Users;
 using UnityEngine.InputSystem.Utilities;
 using UnityEngine.UI;
-using InputSystemImpl = UnityEngine.InputSystem.InputSystem; // To avoid ambiguous symbols with the legacy input system
 using TouchPhase = UnityEngine.InputSystem.TouchPhase;
 
 namespace Galnefen {
@@ -636,12 +635,12 @@ namespace Galnefen {
         /// </summary>
         private void OnEnable() {
             PlatformState.onChangePrimaryInput += OnChangePrimaryInput;
-            InputSystemImpl.onDeviceChange += OnDeviceChange;
+            InputSystem.onDeviceChange += OnDeviceChange;
         }
 
         private void OnDisable() {
             PlatformState.onChangePrimaryInput -= OnChangePrimaryInput;
-            InputSystemImpl.onDeviceChange -= OnDeviceChange;
+            InputSystem.onDeviceChange -= OnDeviceChange;
         }
 
         /// <summary>
@@ -1312,8 +1311,8 @@ namespace Galnefen {
         /// if that pad is no longer added, returns null when Switch_ControllerSupportIsActive is
         /// true, and otherwise adopts the first gamepad when none is current.
         /// </summary>
-        private UnityEngine.InputSystem.Gamepad ManageCurrentPad() {
-            var connectedPads = InputSystemImpl.devices;
+        private Gamepad ManageCurrentPad() {
+            var connectedPads = InputSystem.devices;
             // Swapping makes the previous call's list the last-frame list without allocating a new
             // one.
             var swap = m_padsLastFrame;
@@ -1382,7 +1381,7 @@ namespace Galnefen {
             return text;
         }
 
-        /// Hold left bumber and press right bumber to log connected pads.
+        /// Hold left bumper and press right bumper to log connected pads.
         private void HandleLogAllGamepads() {
             // wasPressedThisFrame on the right shoulder limits the chord to one log per press, and
             // the loop stops at the first matching pad; pads for which Switch_IsDebugPad returns
@@ -1444,7 +1443,7 @@ namespace Galnefen {
         /// Holds the pad chosen by ManageCurrentPad; the lists below are reused between calls and
         /// start with room for eight devices.
         /// </summary>
-        private UnityEngine.InputSystem.Gamepad m_currentGamepad;
+        private Gamepad m_currentGamepad;
         private List<InputDevice> m_padsThisFrame = new List<InputDevice>( 8 );
         private List<InputDevice> m_padsLastFrame = new List<InputDevice>( 8 );
         private List<InputDevice> m_padsThisFrameAdded = new List<InputDevice>( 8 );
