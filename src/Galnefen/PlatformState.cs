@@ -84,9 +84,6 @@ public static class PlatformState {
         // canChangeResolution is true once this has run.
         isTablet = false;
 
-        // Display
-        float dpi = Screen.dpi;
-
         supportsQuit = true;
     }
     # endregion
