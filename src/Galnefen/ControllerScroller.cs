@@ -27,19 +27,19 @@ namespace Galnefen
                 return;
             }
 
-            var moveAction = GalnefenInput.I.GetActionVector(menuAction);
-            Vector2 sizeRatio = scrollRect.content.sizeDelta;
+            var scrollInput = GalnefenInput.I.GetActionVector(menuAction);
+            Vector2 contentSize = scrollRect.content.sizeDelta;
             // Dividing by content size turns the step into a normalized fraction: stick y 1,
             // sensitivity 1 and a content height of 500 move 0.002 per frame. A zero size gives a
             // non-finite value, which the checks below set to zero.
-            Vector2 scroll = moveAction * scrollRect.scrollSensitivity * sensitivityMultiplier / sizeRatio;
+            Vector2 scroll = scrollInput * scrollRect.scrollSensitivity * sensitivityMultiplier / contentSize;
 
-            if(!scrollRect.horizontal || sizeRatio.x == 0)
+            if(!scrollRect.horizontal || contentSize.x == 0)
             {
                 scroll.x = 0;
             }
 
-            if (!scrollRect.vertical || sizeRatio.y == 0)
+            if (!scrollRect.vertical || contentSize.y == 0)
             {
                 scroll.y = 0;
             }

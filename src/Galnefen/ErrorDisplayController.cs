@@ -115,12 +115,12 @@ namespace Galnefen
         /// the exception message becomes the report instead. Both views get the same text, so
         /// switching orientation shows the same content.
         /// </summary>
-        public void ShowError(string fullErrorLog, string stack, string logs, string systemInfo)
+        public void ShowError(string errorLog, string stack, string logs, string systemInfo)
         {
             try
             {
                 var builder = new StringBuilder();
-                builder.AppendLine(fullErrorLog == null ? "null error log" : fullErrorLog);
+                builder.AppendLine(errorLog == null ? "null error log" : errorLog);
                 builder.AppendLine("\n---STACK TRACE---");
                 builder.AppendLine(stack == null ? "null stack trace" : stack);
                 builder.AppendLine("---LOGS---");

@@ -85,8 +85,8 @@ namespace Galnefen
 
                 // E.g. holdTime 1 at 60 fps adds about 0.017 a frame, filling in about 60 frames;
                 // a holdTime of 0 gives an infinite step, clamped to 1 on the first held frame.
-                float steps = 1f / holdTime;
-                float change = steps * Time.deltaTime;
+                float speed = 1f / holdTime;
+                float change = speed * Time.deltaTime;
                 progress = Mathf.Clamp01(progress + change);
 
                 if (didComplete == false && progress >= 1f)
@@ -106,8 +106,8 @@ namespace Galnefen
                     onCancelHold?.Invoke();
                 }
 
-                float steps = 1f / releaseTime;
-                float change = steps * Time.deltaTime;
+                float speed = 1f / releaseTime;
+                float change = speed * Time.deltaTime;
                 progress = Mathf.Clamp01(progress - change);
                 UpdateProgress();
             }
