@@ -59,19 +59,19 @@ public class GalnefenToolbox : AddressableMonoBehaviour {
         I = this;
         DontDestroyOnLoad(gameObject);
 
-        errorManager = Instantiate<ErrorController>(errorManagerPrefab);
+        errorManager = Instantiate(errorManagerPrefab);
         errorManager.name = "ErrorManager";
 
-        platform = Instantiate<PlatformController>(platformManagerPrefab);
+        platform = Instantiate(platformManagerPrefab);
         platform.name = "PlatformManager";
 
-        input = Instantiate<GalnefenInput>(inputManagerPrefab);
+        input = Instantiate(inputManagerPrefab);
         input.name = "InputManager";
 
-        text = Instantiate<TextController>(textManagerPrefab);
+        text = Instantiate(textManagerPrefab);
         text.name = "TextManager";
 
-        settings = Instantiate<SettingsController>(settingsPrefab);
+        settings = Instantiate(settingsPrefab);
         settings.name = "SettingsManager";
     }
 
@@ -86,11 +86,11 @@ public class GalnefenToolbox : AddressableMonoBehaviour {
 
         // Input is disabled only for the asynchronous load, and the request is removed before
         // instantiation.
-        Galnefen.GalnefenInput.I.AddDisableRequest();
+        GalnefenInput.I.AddDisableRequest();
         AlertMenuController alertMenuPrefab = await alertMenuReference.LoadAssetAsync().Task;
-        Galnefen.GalnefenInput.I.RemoveDisableRequest();
+        GalnefenInput.I.RemoveDisableRequest();
         // Parented to this persistent object, so the menu also survives scene loads.
-        alertMenu = Instantiate<AlertMenuController>(alertMenuPrefab, transform);
+        alertMenu = Instantiate(alertMenuPrefab, transform);
         return alertMenu;
     }
 
@@ -101,10 +101,10 @@ public class GalnefenToolbox : AddressableMonoBehaviour {
         if(settingsMenu != null)
             return settingsMenu;
             
-        Galnefen.GalnefenInput.I.AddDisableRequest();
+        GalnefenInput.I.AddDisableRequest();
         SettingsMenuController settingsMenuPrefab = await settingsMenuReference.LoadAssetAsync().Task;
-        Galnefen.GalnefenInput.I.RemoveDisableRequest();
-        settingsMenu = Instantiate<SettingsMenuController>(settingsMenuPrefab, transform);
+        GalnefenInput.I.RemoveDisableRequest();
+        settingsMenu = Instantiate(settingsMenuPrefab, transform);
         return settingsMenu;
     }
 
@@ -115,10 +115,10 @@ public class GalnefenToolbox : AddressableMonoBehaviour {
         if(pauseMenu != null)
             return pauseMenu;
             
-        Galnefen.GalnefenInput.I.AddDisableRequest();
+        GalnefenInput.I.AddDisableRequest();
         PauseMenuController pauseMenuPrefab = await pauseMenuReference.LoadAssetAsync().Task;
-        Galnefen.GalnefenInput.I.RemoveDisableRequest();
-        pauseMenu = Instantiate<PauseMenuController>(pauseMenuPrefab, transform);
+        GalnefenInput.I.RemoveDisableRequest();
+        pauseMenu = Instantiate(pauseMenuPrefab, transform);
         return pauseMenu;
     }
 
