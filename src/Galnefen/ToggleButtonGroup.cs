@@ -174,7 +174,6 @@ namespace Galnefen {
 		}
 		public bool anyOptionsAvailable {
 			get {
-				var sortedToggles = this.sortedToggles;
 				// False before the list is built; true once it holds a toggle that is both
 				// interactable and active in the hierarchy.
 				return sortedToggles != null && sortedToggles.Any(IsValidToggle);
@@ -242,7 +241,7 @@ namespace Galnefen {
 			// direction is followed hop by hop until one lies in a ToggleButtonGroup with options
 			// that is active, and that group is focused on it; a skipped target leads on through
 			// its own navigation.
-			bool exittingDueToNavigationMode = false;
+			bool exitingDueToNavigationMode = false;
 			if (selectedToggle.navigation.mode == Navigation.Mode.Explicit) {
 				int i = 0;
 				Selectable nextTarget = GetNavigationSelectableFromInput(selectedToggle);
@@ -265,7 +264,7 @@ namespace Galnefen {
 									LoseFocus();
 								}
 								targetToggleGroup.Focus(targetToggle.gameObject.activeInHierarchy ? targetToggle : null);
-								exittingDueToNavigationMode = true;
+								exitingDueToNavigationMode = true;
 								break;
 							}
 							else {
@@ -286,7 +285,7 @@ namespace Galnefen {
 				}
 			}
 			
-			if (!exittingDueToNavigationMode) {
+			if (!exitingDueToNavigationMode) {
 				if (axis == Axis.Grid) {
 					HandleGridInput();
 				}
@@ -298,7 +297,7 @@ namespace Galnefen {
 
 					// Set when perpendicular input moved focus away, so held-repeat input along
 					// the axis is not applied to this now unfocused group in the same frame.
-					bool skipNavigation1 = false;
+					bool skipNavigation = false;
 
 					if (axis == Axis.Horizontal) {
 						isNextDown = GalnefenInput.I.IsRightButtonDown(navScheme);
@@ -313,14 +312,14 @@ namespace Galnefen {
 								NavigateToGroup(GetNavigationGroupByDirection(groupNavigation.selectOnUp, MoveDirection.Up), MoveDirection.Up);
 							}
 							onNavigateAwayUp?.Invoke();
-							skipNavigation1 = !isFocused;
+							skipNavigation = !isFocused;
 						}
 						else if (GalnefenInput.I.IsDownButtonDown(navScheme) || GalnefenInput.I.IsDownButtonRepeating(navScheme)) {
 							if (groupNavigation.selectOnDown != null) {
 								NavigateToGroup(GetNavigationGroupByDirection(groupNavigation.selectOnDown, MoveDirection.Down), MoveDirection.Down);
 							}
 							onNavigateAwayDown?.Invoke();
-							skipNavigation1 = !isFocused;
+							skipNavigation = !isFocused;
 						}
 					}
 					else {
@@ -334,14 +333,14 @@ namespace Galnefen {
 								NavigateToGroup(GetNavigationGroupByDirection(groupNavigation.selectOnLeft, MoveDirection.Left), MoveDirection.Left);
 							}
 							onNavigateAwayLeft?.Invoke();
-							skipNavigation1 = !isFocused;
+							skipNavigation = !isFocused;
 						}
 						else if (GalnefenInput.I.IsRightButtonDown(navScheme) || GalnefenInput.I.IsRightButtonRepeating(navScheme)) {
 							if (groupNavigation.selectOnRight != null) {
 								NavigateToGroup(GetNavigationGroupByDirection(groupNavigation.selectOnRight, MoveDirection.Right), MoveDirection.Right);
 							}
 							onNavigateAwayRight?.Invoke();
-							skipNavigation1 = !isFocused;
+							skipNavigation = !isFocused;
 						}
 					}
 
@@ -349,7 +348,7 @@ namespace Galnefen {
 					// the linked group in that direction takes focus before wrapping is
 					// considered: in a row of 3 at index 2, right goes to the right group if there
 					// is one, otherwise to the wrapped index 0.
-					if ((isNextDown || (isNextRepeating && !skipNavigation1))) {
+					if ((isNextDown || (isNextRepeating && !skipNavigation))) {
 						// increase index
 						int newIndex = GetNextToggleIndex(1, isNextDown);
 
@@ -361,7 +360,7 @@ namespace Galnefen {
 							SelectToggle(newIndex);
 						}
 					}
-					else if (isPreviousDown || (isPreviousRepeating && !skipNavigation1)) {
+					else if (isPreviousDown || (isPreviousRepeating && !skipNavigation)) {
 						// decrease index
 						int newIndex = GetNextToggleIndex(-1, isPreviousDown);
 
@@ -649,7 +648,7 @@ namespace Galnefen {
 			// Clears the EventSystem selection only when it is one of this group's toggles, so a
 			// selection that has already moved elsewhere is kept.
 			if (EventSystem.current != null && sortedToggles != null) {
-				var es = EventSystem.current.GetComponent<EventSystem>();
+				var es = EventSystem.current;
 				if (es.currentSelectedGameObject != null && sortedToggles.Contains(es.currentSelectedGameObject.GetComponent<Selectable>() as Toggle)) {
 					es.SetSelectedGameObject(null);
 				}
@@ -742,35 +741,35 @@ namespace Galnefen {
 				Debug.LogError("ButtonList: Next Button Index Direction cannot be Zero", this);
 			}
 		
-			int sum = selectedIndex;
+			int nextIndex = selectedIndex;
 			int loopLimitIter = 0;
 			do {
-				sum += dir;
+				nextIndex += dir;
 				loopLimitIter++;
 			
-				if (dir < 0 && sum < 0) {
+				if (dir < 0 && nextIndex < 0) {
 					if (wrapSelection && allowWrap) {
-						sum = sortedToggles.Count - 1;
+						nextIndex = sortedToggles.Count - 1;
 					}
 					else {
 						return Mathf.Clamp(selectedIndex, 0, sortedToggles.Count - 1);
 					}
 				}
-				else if (dir > 0 && sum >= sortedToggles.Count) {
+				else if (dir > 0 && nextIndex >= sortedToggles.Count) {
 					if (wrapSelection && allowWrap) {
-						sum = 0;
+						nextIndex = 0;
 					}
 					else {
 						return Mathf.Clamp(selectedIndex, 0, sortedToggles.Count - 1);
 					}
 				}
-			} while (!IsValidToggle(sortedToggles[sum]) && loopLimitIter <= infiniteLoopMaximum);
+			} while (!IsValidToggle(sortedToggles[nextIndex]) && loopLimitIter <= infiniteLoopMaximum);
 
 			if (loopLimitIter >= infiniteLoopMaximum) {
 				Debug.LogWarning("ToggleButtonGroup '" + this.name + "' stuck in infinite loop while trying to find next toggle index!", this);
 			}
 
-			return sum;
+			return nextIndex;
 		}
 
 		/// <summary>
@@ -778,8 +777,7 @@ namespace Galnefen {
 		/// own enabled flag is not.
 		/// </summary>
 		private bool IsValidToggle(Toggle toggle) {
-			bool isToggleActive = toggle.gameObject.activeInHierarchy;
-			return toggle.interactable && isToggleActive;
+			return toggle.interactable && toggle.gameObject.activeInHierarchy;
 		}
 
 		private void SelectToggle(Toggle toggle) {
@@ -1085,8 +1083,8 @@ namespace Galnefen {
 				gridMap.Add(map);
 			}
 			
-			float lMostX = float.MaxValue, rMostX = float.MinValue;
-			float lMostY = float.MaxValue, rMostY = float.MinValue;
+			float leftmostX = float.MaxValue, rightmostX = float.MinValue;
+			float downmostY = float.MaxValue, upmostY = float.MinValue;
 			leftmostGridToggle = null;
 			rightmostGridToggle = null;
 			upmostGridToggle = null;
@@ -1104,21 +1102,21 @@ namespace Galnefen {
 
 				// Strict comparisons keep the first toggle in sorted order when two share an
 				// extreme coordinate.
-				if (leftmostGridToggle == null || loc.x < lMostX) {
+				if (leftmostGridToggle == null || loc.x < leftmostX) {
 					leftmostGridToggle = sortedToggles[i];
-					lMostX = loc.x;
+					leftmostX = loc.x;
 				}
-				if (rightmostGridToggle == null || loc.x > rMostX) {
+				if (rightmostGridToggle == null || loc.x > rightmostX) {
 					rightmostGridToggle = sortedToggles[i];
-					rMostX = loc.x;
+					rightmostX = loc.x;
 				}
-				if (downmostGridToggle == null || loc.y < lMostY) {
+				if (downmostGridToggle == null || loc.y < downmostY) {
 					downmostGridToggle = sortedToggles[i];
-					lMostY = loc.y;
+					downmostY = loc.y;
 				}
-				if (upmostGridToggle == null || loc.y > rMostY) {
+				if (upmostGridToggle == null || loc.y > upmostY) {
 					upmostGridToggle = sortedToggles[i];
-					rMostY = loc.y;
+					upmostY = loc.y;
 				}
 
 				for (int j = 0; j < sortedToggles.Count; ++j) {
