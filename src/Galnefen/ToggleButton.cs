@@ -175,7 +175,7 @@ namespace Galnefen
 						// clears the EventSystem selection after a press.
 						if (buttonGroup == null || !buttonGroup.isFocused || buttonGroup.selectedToggle != this)
 						{
-							EventSystem.current.GetComponent<EventSystem>().SetSelectedGameObject(null);
+							EventSystem.current.SetSelectedGameObject(null);
 							return;
 						}
 					}
