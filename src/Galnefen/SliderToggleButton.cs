@@ -234,13 +234,13 @@ namespace Galnefen
             switch (sliderBehavior)
             {
                 case SliderBehavior.Floats:
-                    float stepSize = Mathf.Pow(10, decimalPlaces);
+                    float scale = Mathf.Pow(10, decimalPlaces);
                     // E.g. minValue 0.5 and maxValue 2 at two decimals give a slider range of 50
                     // to 200, stepped in whole units.
-                    slider.minValue = minValue * stepSize;
-                    slider.maxValue = maxValue * stepSize;
+                    slider.minValue = minValue * scale;
+                    slider.maxValue = maxValue * scale;
                     slider.wholeNumbers = true;
-                    slider.value = value * stepSize;
+                    slider.value = value * scale;
                     labelField.text = VoHelp.ShowDecimals(value, decimalPlaces);
                     break;
                 case SliderBehavior.Ints:
@@ -273,14 +273,14 @@ namespace Galnefen
 
         float GetRoundedFloatValue(int sliderValue)
         {
-            float stepSize = Mathf.Pow(10, decimalPlaces);
-            return sliderValue / stepSize;
+            float scale = Mathf.Pow(10, decimalPlaces);
+            return sliderValue / scale;
         }
 
         int GetSliderIntValue(float floatValue)
         {
-            float stepSize = Mathf.Pow(10, decimalPlaces);
-            return (int)(floatValue * stepSize);
+            float scale = Mathf.Pow(10, decimalPlaces);
+            return (int)(floatValue * scale);
         }
 
         void OnNewSliderValue(float sliderValue)
