@@ -167,12 +167,12 @@ public class ScrollToSelected : MonoBehaviour
     // With a Y pivot of 1, anchoredPosition.y is the top edge and lower entries are more negative;
     // this is the top edge plus padding.
     float positionWithPaddings = targetPosition + topPadding + offsetHack;
-    float positionWithPaddnigsBottom = positionWithPaddings - targetRectTransform.rect.height - bottomPadding;
+    float positionWithPaddingsBottom = positionWithPaddings - targetRectTransform.rect.height - bottomPadding;
 
     float scrollPositionTop = NormalizedToPosition(scrollRect.verticalNormalizedPosition, contentHeightDifference);
     float scrollPositionBottom = scrollPositionTop - scrollRect.viewport.rect.height;
 
-    bool shatwDoSomething = false;
+    bool shouldScroll = false;
     float setScrollPositionInPixels = 0;
     float distance = 0;
 
@@ -180,22 +180,22 @@ public class ScrollToSelected : MonoBehaviour
     if (positionWithPaddings > scrollPositionTop)
     {
       setScrollPositionInPixels = positionWithPaddings;
-      shatwDoSomething = true;
+      shouldScroll = true;
     }
-    else if (positionWithPaddnigsBottom < scrollPositionBottom)
+    else if (positionWithPaddingsBottom < scrollPositionBottom)
     {
       // If the top is already aligned, the entry is taller than the window, so it is not pushed
       // down to show its bottom.
       if (!Mathf.Approximately(positionWithPaddings, scrollPositionTop))
       {
         // outside is negative, so adding it moves the window down by exactly the overhang.
-        float outside = positionWithPaddnigsBottom - scrollPositionBottom;
+        float outside = positionWithPaddingsBottom - scrollPositionBottom;
         setScrollPositionInPixels = scrollPositionTop + outside;
-        shatwDoSomething = true;
+        shouldScroll = true;
       }
     }
 
-    if (shatwDoSomething)
+    if (shouldScroll)
     {
       float normalized = PositionToNormalized(setScrollPositionInPixels, contentHeightDifference);
       // A factor of scrollSpeed * deltaTime covers part of the remaining gap per frame, e.g. 10 ×
