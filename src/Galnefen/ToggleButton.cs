@@ -129,7 +129,7 @@ namespace Galnefen
 					if (Time.frameCount != enabledFrame)
 					{
 						// don't fire callback when toggle is first enabled
-						// specdifically avoids issues where onConfirm.Invoke() fires before subscribers have subscribed, in OnEnable()
+						// specifically avoids issues where onConfirm.Invoke() fires before subscribers have subscribed, in OnEnable()
 						onConfirm?.Invoke();
 						onConfirmSecondary?.Invoke();
 
