@@ -51,8 +51,7 @@ namespace Galnefen
         void OnSettingsUpdated(SettingsState settings)
         {
             BaseGraphicsSettings graphicSettings = GetGraphicsSettings(settings);
-            bool activeResolutionIsCorrect = !IsResolutionChangeDetected(graphicSettings);
-            if (!activeResolutionIsCorrect)
+            if (IsResolutionChangeDetected(graphicSettings))
             {
                 ApplyResolutionSettings(graphicSettings);
             }
@@ -69,15 +68,14 @@ namespace Galnefen
             if (PlatformState.canChangeResolution)
             {
                 BaseGraphicsSettings graphicSettings = GetGraphicsSettings(settings);
-                bool activeResolutionIsCorrect = !IsResolutionChangeDetected(graphicSettings);
-                if (!activeResolutionIsCorrect)
+                if (IsResolutionChangeDetected(graphicSettings))
                 {
                     // The new values take effect before the alert opens, so the player sees them
                     // while deciding.
                     ApplyResolutionSettings(graphicSettings);
 
                     AlertMenuController alertMenu = await GalnefenToolbox.I.GetAlertMenu();
-                    bool keepChange = await alertMenu.PromptConfirmTimer(changePromptHeader, changePromptContent, 15);;
+                    bool keepChange = await alertMenu.PromptConfirmTimer(changePromptHeader, changePromptContent, 15);
                     if (!keepChange)
                     {
                         return false;
