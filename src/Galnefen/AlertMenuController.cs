@@ -52,8 +52,7 @@ namespace Galnefen
             isActive = true;
             isConfirmChoice = false;
             await view.Show(header, content, options);
-            var result = await GetAlertResult();
-            return result;
+            return await GetAlertResult();
         }
 
         public async Task<bool> PromptConfirm(string header, string content, string yesOption = null, string noOption = null)

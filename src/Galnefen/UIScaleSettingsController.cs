@@ -24,8 +24,7 @@ namespace Galnefen
 
         void OnSettingsUpdated(SettingsState settings)
         {
-            float scale = settings.GetObject<BaseGraphicsSettings>(categoryKey).uiScale;
-            GalnefenCanvas.scaleFactor = scale;
+            GalnefenCanvas.scaleFactor = settings.GetObject<BaseGraphicsSettings>(categoryKey).uiScale;
         }
     }
 }
