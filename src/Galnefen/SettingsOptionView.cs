@@ -148,8 +148,8 @@ namespace Galnefen
             // OnGroupLoseFocus then refocuses the group saved in FocusGroup.
             if (group.isFocused)
             {
-                var maskName = "Default";
-                if (GalnefenInput.I.IsUpButtonDown(maskName) || GalnefenInput.I.IsDownButtonDown(maskName))
+                var navScheme = "Default";
+                if (GalnefenInput.I.IsUpButtonDown(navScheme) || GalnefenInput.I.IsDownButtonDown(navScheme))
                 {
                     group.LoseFocus();
                 }
@@ -182,11 +182,11 @@ namespace Galnefen
         void FocusGroup()
         {
             // Temporarily lose focus on whatever option was focused
-            var maskName = "Default";
-            // The currently focused group under the "Default" mask is remembered and focus is
+            var navScheme = "Default";
+            // The currently focused group under the "Default" scheme is remembered and focus is
             // cleared before the option's own group takes it.
-            saveGroup = ToggleButtonGroup.GetFocusedGroup(maskName);
-            ToggleButtonGroup.LoseFocusAll(maskName);
+            saveGroup = ToggleButtonGroup.GetFocusedGroup(navScheme);
+            ToggleButtonGroup.LoseFocusAll(navScheme);
 
             if(controlType == ControlType.IntToggleList)
             {
