@@ -133,7 +133,7 @@ namespace Galnefen {
         async void OnApplyChanges(string categoryKey) {
             if (onTryApplySettings != null) {
                 // A rejected apply is handled as a cancel, reverting to the last applied values.
-                bool result = await onTryApplySettings?.Invoke(state, categoryKey);
+                bool result = await onTryApplySettings.Invoke(state, categoryKey);
                 if (!result) {
                     OnCancelChanges(categoryKey);
                     return;

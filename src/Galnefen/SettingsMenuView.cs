@@ -258,7 +258,7 @@ namespace Galnefen
                 return true;
             }
 
-            return await onTryLeaveCategory?.Invoke(currentCategoryView.categoryKey);
+            return await onTryLeaveCategory.Invoke(currentCategoryView.categoryKey);
         }
 
         private void OnCancelChanges()
