@@ -17,7 +17,7 @@ namespace Galnefen
         string unpauseRequestType;
 
         [SerializeField]
-        [Cached(Galnefen.Attributes.CacheMode.IncludeParents)]
+        [Cached(CacheMode.IncludeParents)]
         PauseMenuController pauseMenuController;
 
         void OnEnable() {

@@ -29,17 +29,17 @@ namespace Galnefen
             return typeof(SerializableState).GetMethod("FromJson", new Type[] { typeof(string) }).MakeGenericMethod(stateType).Invoke(null, new object[] { jsonString }) as SerializableState;
         }
 
-        public static T FromJson<T>(string fromJson) where T : SerializableState, new()
+        public static T FromJson<T>(string jsonString) where T : SerializableState, new()
         {
             // Null or empty input yields a fresh default state. A parse failure is logged and
             // returns null.
-            if (string.IsNullOrEmpty(fromJson))
+            if (string.IsNullOrEmpty(jsonString))
             {
                 return new T();
             }
             try
             {
-                return JsonSerialization.FromJson<T>(fromJson);
+                return JsonSerialization.FromJson<T>(jsonString);
             }
             catch (Exception e)
             {
