@@ -112,9 +112,7 @@ public class TextController : AddressableMonoBehaviour {
     }
 
     public string GetGlyph(InputAction action) {
-        var glyphContext = GetGlyphContext(action);
-        List<InputControl> controls = glyphContext.Item1;
-        Gamepad usingGamepad = glyphContext.Item2;
+        (List<InputControl> controls, Gamepad usingGamepad) = GetGlyphContext(action);
 
         stringBuilder.Clear();
         foreach(var control in controls) {
@@ -122,7 +120,7 @@ public class TextController : AddressableMonoBehaviour {
                 // Picks the map whose controllerId appears in the gamepad's name. SingleOrDefault
                 // throws if more than one map matches, and when none matches, fallbackGlyphs is
                 // used.
-                ControllerGlyphMap glyphMap = controllerGlyphs.SingleOrDefault<ControllerGlyphMap>(cgm => usingGamepad.name.Contains(cgm.controllerId));
+                ControllerGlyphMap glyphMap = controllerGlyphs.SingleOrDefault(cgm => usingGamepad.name.Contains(cgm.controllerId));
                 if(glyphMap == null)
                     glyphMap = fallbackGlyphs;
                 string spriteName = glyphMap.GetSpriteName(control.name, true);
@@ -133,21 +131,21 @@ public class TextController : AddressableMonoBehaviour {
                 // or whitespace character. A name with a space falls back to the control name; any
                 // other name gets its first letter lowercased, so "A" becomes "a" before the
                 // sprite lookup.
-                string actionName = IsValidDisplayName(control.displayName) ? control.displayName : control.name;
+                string controlName = IsValidDisplayName(control.displayName) ? control.displayName : control.name;
                 // Attempt to convert `W/Up Arrow` => `W`, etc
-                if(actionName.Contains(" "))
-                    actionName = control.name;
+                if(controlName.Contains(" "))
+                    controlName = control.name;
                 // Attempt to convert `A` to `a` since TMP doesn't support caps
                 else
-                    actionName = char.ToLowerInvariant(actionName[0]) + actionName.Substring(1);
+                    controlName = char.ToLowerInvariant(controlName[0]) + controlName.Substring(1);
                 
-                string spriteName = keyboardGlyphs.GetSpriteName(actionName, false);
+                string spriteName = keyboardGlyphs.GetSpriteName(controlName, false);
                 // With no sprite for the name, the uppercased display or control name is shown in
                 // bold brackets; for example, display name "Space" gives [SPACE].
                 if(!string.IsNullOrEmpty(spriteName)){ 
                     stringBuilder.Append($"<sprite name=\"{spriteName}\">");
                 }
-                else if(!string.IsNullOrEmpty(actionName)) {
+                else if(!string.IsNullOrEmpty(controlName)) {
                     string referenceName = IsValidDisplayName(control.displayName) ? control.displayName : control.name;
                     stringBuilder.Append($"<b>[{referenceName.ToUpper()}]</b>");
                 }
