@@ -44,7 +44,6 @@ namespace Galnefen
 
         private TextStamp GetNextStamp()
         {
-            TextStamp ts;
             // A linear search that returns the first stamp with isAlive false. The pool only grows
             // and never removes stamps.
             foreach (TextStamp s in stamps)
@@ -57,7 +56,7 @@ namespace Galnefen
             // Passing the component types attaches TextStamp and TextMeshPro when the object is
             // constructed.
             GameObject go = new GameObject("Stamp", new System.Type[] { typeof(TextStamp), typeof(TextMeshPro) });
-            ts = go.GetComponent(typeof(TextStamp)) as TextStamp;
+            TextStamp ts = go.GetComponent<TextStamp>();
             stamps.Add(ts);
             ts.text.alignment = TextAlignmentOptions.Center;
             ts.text.enableWordWrapping = false;
