@@ -235,7 +235,7 @@ namespace Galnefen.SaveSystem
 		public async Task<bool> DoesLocalSaveExistWithName(string saveName, SaveLocation saveLocation = SaveLocation.Saves)
 		{
 			// Loads as the base VoSave type and only tests whether the result is non-null.
-			return (await GetLocalSaveWithName<VoSave>(saveName, saveLocation) != null) ? true : false;
+			return await GetLocalSaveWithName<VoSave>(saveName, saveLocation) != null;
 		}
 
 		/// <summary>
@@ -243,7 +243,7 @@ namespace Galnefen.SaveSystem
 		/// </summary>
 		public async Task<bool> DoesLocalSaveExistWithName(VoSave save, SaveLocation saveLocation = SaveLocation.Saves)
 		{
-			return (await GetLocalSaveWithName<VoSave>(save, saveLocation) != null) ? true : false;
+			return await GetLocalSaveWithName<VoSave>(save, saveLocation) != null;
 		}
 
 		// GET
@@ -499,12 +499,12 @@ namespace Galnefen.SaveSystem
 			return Path.GetFileNameWithoutExtension(filePath);
 		}
 
-		private string GetSanitizedSaveName(string fileName)
+		private string GetSanitizedSaveName(string saveName)
 		{
 			// Example: "  Level  2: Boss! " is trimmed and becomes Level-2:-Boss!, then
 			// Level-2-Boss, and finally level-2-boss. The cleaned name is cut to 32 characters.
-			string nameWithHypens = whitespaceRegex.Replace(fileName.Trim(), "-"); // Convert all whitespace to hyphens
-			string nameCleaned = alphanumericAndHyphensRegex.Replace(nameWithHypens, ""); // Remove all invalid characters
+			string nameWithHyphens = whitespaceRegex.Replace(saveName.Trim(), "-"); // Convert all whitespace to hyphens
+			string nameCleaned = alphanumericAndHyphensRegex.Replace(nameWithHyphens, ""); // Remove all invalid characters
 
 			if(nameCleaned.Length > 32)
 			{
@@ -527,7 +527,7 @@ namespace Galnefen.SaveSystem
 				default:
 					// An unrecognized location maps to an empty folder name, so its files resolve
 					// directly under persistentDataPath.
-					Debug.LogWarning($"Unrecoginized Save Location: {saveLocation}");
+					Debug.LogWarning($"Unrecognized Save Location: {saveLocation}");
 					return "";
 			}
 		}
@@ -550,13 +550,10 @@ namespace Galnefen.SaveSystem
 
 		private async Task<string> ReadFile(string filePath)
 		{
-			string fileContents = null;
-			using (StreamReader str = new StreamReader(filePath))
+			using (StreamReader reader = new StreamReader(filePath))
 			{
-				fileContents = str.ReadToEnd();
+				return reader.ReadToEnd();
 			}
-
-			return fileContents;
 		}
 
 		private async Task SaveFile(string filePath, string fileContents)
