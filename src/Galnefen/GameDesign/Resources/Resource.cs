@@ -37,7 +37,7 @@ namespace Galnefen.GameDesign.Resources
 		/// Example: amount 3 with max 10 gives 0.3; the value is only a fraction of the limit when
 		/// hasMax is true.
 		/// </summary>
-		public float percent => (float)amount / (float)max;
+		public float percent => (float)amount / max;
 
 		public Action<ResourceChangeRecord> onFirstGain;
 		public Action<ResourceChangeRecord> onGain, onLose, onChangeAmount;
