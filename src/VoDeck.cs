@@ -105,8 +105,7 @@ public class VoDeck<T>
       // the first card.
       int k = Random.Range(0, n + 1);
       T tmp = deck[n];
-      T tmp2 = deck[k];
-      deck[n] = tmp2;
+      deck[n] = deck[k];
       deck[k] = tmp;
     }
     index = 0;
