@@ -99,25 +99,25 @@ namespace Galnefen
         private static bool DoesKeyReferenceChild(object obj, string key, out object subObj, out string subKey)
         {
             // Only the first dot matters; everything after it is passed down whole as subKey.
-            int indexOfChild = key.IndexOf('.');
-            if (indexOfChild == -1)
+            int indexOfDot = key.IndexOf('.');
+            if (indexOfDot == -1)
             {
                 subObj = null;
                 subKey = null;
                 return false;
             }
-            string firstString = "";
+            string firstKey = "";
             subKey = "";
             try
             {
-                firstString = key.Substring(0, indexOfChild);
-                subKey = key.Substring(indexOfChild + 1);
+                firstKey = key.Substring(0, indexOfDot);
+                subKey = key.Substring(indexOfDot + 1);
             }
             catch
             {
                 Debug.LogError("SaveDictionary: Cannot parse dictionary string '" + key + "'");
             }
-            subObj = GetValue(obj, firstString);
+            subObj = GetValue(obj, firstKey);
             return true;
         }
 
