@@ -39,12 +39,10 @@ namespace Galnefen {
 
 		public override bool Equals (object obj) {
 			if (obj == null) return false;
-			if (obj is HashVector) {
-				HashVector hashVector = (HashVector) obj;
+			if (obj is HashVector hashVector) {
 				return this == hashVector;
 			}
-			else if (obj is Vector2) {
-				Vector2 vector = (Vector2) obj;
+			else if (obj is Vector2 vector) {
 				return this == new HashVector(vector, this.hashScale);
 			}
 			return false;
