@@ -26,7 +26,7 @@ namespace Galnefen.AssetManagement
             return Addressables.ResourceManager.CreateChainOperation(base.InstantiateAsync(parent, instantiateInWorldSpace), GameObjectReady);
         }
 
-        public new AsyncOperationHandle<T> LoadAssetAsync()
+        public AsyncOperationHandle<T> LoadAssetAsync()
         {
             return Addressables.ResourceManager.CreateChainOperation(base.LoadAssetAsync<GameObject>(), GameObjectReady);
         }

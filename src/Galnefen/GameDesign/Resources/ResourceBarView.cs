@@ -31,7 +31,7 @@ namespace Galnefen.GameDesign.Resources
 		public ChangeAnimation gainAnimation, loseAnimation, flashAnimation;
 		public Image[] colorTargets;
 
-		public new Resource resource { get; private set; }
+		public Resource resource { get; private set; }
 		public float percent { 
 			get => percentBar.anchorMax.x;
 			set => percentBar.anchorMax = new Vector2(Mathf.Clamp01(value), percentBar.anchorMax.y);
